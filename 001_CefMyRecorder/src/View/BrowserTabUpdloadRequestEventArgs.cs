@@ -1,0 +1,12 @@
+using System;
+
+namespace Cef.MyRecorder.View
+{
+    /// <summary>
+    /// Handlers may set UploadFilePath to answer a file dialog.
+    /// </summary>
+    public class BrowserTabUpdloadRequestEventArgs : EventArgs
+    {
+        public string UploadFilePath { get; set; }
+    }
+}
