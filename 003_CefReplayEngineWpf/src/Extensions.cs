@@ -183,7 +183,7 @@ namespace Cef.Replay.Engine.Wpf
                 // reflects the enlarged size and not a stale frame from before the resize.
                 var waitHandle = new AutoResetEvent(false);
                 var renderCount = 3;
-                EventHandler<RenderingEventArgs> renderingHandler = null;
+                EventHandler<CefSharp.Wpf.RenderingEventArgs> renderingHandler = null;
                 renderingHandler = (sender, e) =>
                 {
                     renderCount--;
@@ -319,7 +319,7 @@ namespace Cef.Replay.Engine.Wpf
             host.SendMouseClickEvent(x, y, button, true, 1, CefEventFlags.None);
         }
 
-        public static void SimulateMouseClick(this IBrowserHost host, int x, int y, MouseButtonType button)
+        public static void SimulateMouseClick(this IBrowserHost host, int x, int y, MouseButtonType button = MouseButtonType.Left)
         {
             if (host == null)
                 return;

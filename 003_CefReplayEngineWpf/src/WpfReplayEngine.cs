@@ -135,7 +135,7 @@ namespace Cef.Replay.Engine.Wpf
         /// <param name="mouseCommand">The mouse command.</param>
         protected override void PlayMouseCommand(MouseCommand mouseCommand)
         {
-            if (null == mouseCommand || mouseCommand.Mode == MouseCommandKind.Unknown || null == Host || IsDisposed)
+            if (null == mouseCommand || mouseCommand.Mode == MouseCommandKind.None || null == Host || IsDisposed)
                 return;
 
             base.PlayMouseCommand(mouseCommand);
@@ -374,8 +374,8 @@ namespace Cef.Replay.Engine.Wpf
                 switch (imageCommand.Mode)
                 {
                     case ImageCommandKind.Click:
-                        // 0,0 means no location was found, so the click is skipped. Search mode
-                        // below clicks without this check.
+                        // 0,0 means no location was found, so the click is skipped. TypeAndImage
+                        // mode below clicks without this check.
                         if (mouseX > 0 || mouseY > 0)
                         {
                             host.SimulateMouseClick(mouseX, mouseY, 0);
@@ -384,8 +384,8 @@ namespace Cef.Replay.Engine.Wpf
                         break;
 
                     case ImageCommandKind.Type:
-                    case ImageCommandKind.Search:
-                        if (imageCommand.Mode == ImageCommandKind.Search)
+                    case ImageCommandKind.TypeAndImage:
+                        if (imageCommand.Mode == ImageCommandKind.TypeAndImage)
                         {
                             host.SimulateMouseClick(mouseX, mouseY, 0);
                         }
@@ -443,7 +443,7 @@ namespace Cef.Replay.Engine.Wpf
 
                         break;
 
-                    case ImageCommandKind.Wheel:
+                    case ImageCommandKind.Scroll:
                         if (!string.IsNullOrWhiteSpace(imageCommand.Value))
                         {
                             // The sign of the recorded value is flipped before it is sent as the
