@@ -195,11 +195,12 @@ namespace Cef.MyRecorder.Pipe.Client
                                     }
                                     finally
                                     {
-                                        // Dequeued and recorded in finally, so the queue drains
+                                        // Recorded and dequeued in finally, so the queue drains
                                         // even when the exchange throws. The reply is stored under
-                                        // the same request object the caller holds.
-                                        context.Requests.TryDequeue(out request);
+                                        // the same request object the caller holds, before the
+                                        // queue shows it done.
                                         context.Responses.TryAdd(request, responseString);
+                                        context.Requests.TryDequeue(out request);
                                     }
                                 }
                             }
