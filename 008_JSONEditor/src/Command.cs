@@ -550,6 +550,7 @@ namespace JSONEditor
             objCommand._rowMode = _rowMode;
             objCommand._groupHeaderCommand = _groupHeaderCommand;
             objCommand._groupCount = _groupCount;
+            objCommand._commandIndex = _commandIndex;
             // The same list instance is shared, so adding or removing members through either copy
             // affects both. GroupHeaderCommand is also shared by reference.
             objCommand.GroupMembers = GroupMembers;

@@ -197,7 +197,7 @@ namespace JSONEditor
                     _originalLeft = Canvas.GetLeft(selectedElement);
                     _originalTop = Canvas.GetTop(selectedElement);
                     aLayer = AdornerLayer.GetAdornerLayer(selectedElement as Visual);
-                    aLayer.Add(new adorners.ResizingAdorner(selectedElement));
+                    aLayer.Add(new Cef.MyRecorder.View.ResizingAdorner(selectedElement));
                     selected = true;
                     // An exception before this line is swallowed without setting Handled, so the
                     // press then reaches Canvas_MouseDown.

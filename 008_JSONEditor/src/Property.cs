@@ -57,7 +57,7 @@ namespace JSONEditor {
             {
                 try
                 {
-                    Image tempBitmap = Image.FromStream(new MemoryStream(PropertyValue as byte[]));
+                    System.Drawing.Image tempBitmap = System.Drawing.Image.FromStream(new MemoryStream(PropertyValue as byte[]));
 
                     int width = tempBitmap.Width;
                     int height = tempBitmap.Height;
@@ -76,7 +76,7 @@ namespace JSONEditor {
             {
                 try
                 {
-                    Image tempBitmap = Image.FromStream(new MemoryStream(PropertyValue as byte[]));
+                    System.Drawing.Image tempBitmap = System.Drawing.Image.FromStream(new MemoryStream(PropertyValue as byte[]));
 
                     int width = tempBitmap.Width;
                     int height = tempBitmap.Height;
@@ -372,6 +372,47 @@ namespace JSONEditor {
             clone.propertyValue = this.propertyValue;
             // This assignment round-trips through decimal, so the copy holds the double converted
             // back from decimal.
+            clone.PropertyValue = this.PropertyValue;
+            return clone;
+        }
+    }
+
+    /// <summary>
+    /// The image data of an image command; ImageName is its file name in the record.
+    /// </summary>
+    public class Image : Property
+    {
+        byte[] propertyValue;
+
+        public Image() : base()
+        {
+            PropertyType = CheckType.Image;
+        }
+
+        /// <summary>
+        /// Any value that is not a byte array is stored as null.
+        /// </summary>
+        public override System.Object PropertyValue
+        {
+            get
+            {
+                return propertyValue;
+            }
+            set
+            {
+                propertyValue = value as byte[];
+            }
+        }
+
+        public override Property clone()
+        {
+            Image clone = new Image();
+            clone.DoublePropertyValue = this.DoublePropertyValue;
+            clone.ImageName = this.ImageName;
+            clone.IntPropertyValue = this.IntPropertyValue;
+            clone.PropertyName = this.PropertyName;
+            clone.PropertyType = this.PropertyType;
+            clone.propertyValue = this.propertyValue;
             clone.PropertyValue = this.PropertyValue;
             return clone;
         }

@@ -251,7 +251,7 @@ namespace JSONEditor
         /// WPF binds to static properties through an event with this name. The sender is null
         /// because there is no instance.
         /// </summary>
-        public static event System.ComponentModel.PropertyChangedEventHandler StaticPropertyChanged;
+        public static event System.EventHandler<System.ComponentModel.PropertyChangedEventArgs> StaticPropertyChanged;
         private static void OnStaticPropertyChanged(string propertyName)
         {
             if (StaticPropertyChanged != null)

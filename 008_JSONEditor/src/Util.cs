@@ -63,6 +63,17 @@ namespace JSONEditor
         }
 
         /// <summary>
+        /// Returns the bitmap as an image read back from PNG data, so its RawFormat is Png and
+        /// imageToByteArray can save it. The stream stays open, as the image needs it.
+        /// </summary>
+        public static System.Drawing.Image bitmapToPngImage(System.Drawing.Bitmap bitmap)
+        {
+            var ms = new System.IO.MemoryStream();
+            bitmap.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
+            return System.Drawing.Image.FromStream(ms);
+        }
+
+        /// <summary>
         /// Each of the length characters is drawn on its own from 36 letters and digits; a length
         /// of 0 yields an empty string.
         /// </summary>
