@@ -10,7 +10,7 @@ namespace Cef.MyRecorder.Service
         /// </summary>
         static ServiceLocator()
         {
-            Microsoft.Practices.ServiceLocation.ServiceLocator.SetLocatorProvider(() => SimpleIoc.Default);
+            CommonServiceLocator.ServiceLocator.SetLocatorProvider(() => SimpleIoc.Default);
             SimpleIoc.Default.Register<IWindowService, WindowService>();
             SimpleIoc.Default.Register<IApplicationConfigurationService, ApplicationConfigurationService>();
             SimpleIoc.Default.Register<ILoggingService, LoggingService>();
@@ -20,7 +20,7 @@ namespace Cef.MyRecorder.Service
         {
             get
             {
-                return Microsoft.Practices.ServiceLocation.ServiceLocator.Current.GetInstance<IWindowService>();
+                return CommonServiceLocator.ServiceLocator.Current.GetInstance<IWindowService>();
             }
         }
 
@@ -28,7 +28,7 @@ namespace Cef.MyRecorder.Service
         {
             get
             {
-                return Microsoft.Practices.ServiceLocation.ServiceLocator.Current.GetInstance<IApplicationConfigurationService>();
+                return CommonServiceLocator.ServiceLocator.Current.GetInstance<IApplicationConfigurationService>();
             }
         }
 
@@ -36,7 +36,7 @@ namespace Cef.MyRecorder.Service
         {
             get
             {
-                return Microsoft.Practices.ServiceLocation.ServiceLocator.Current.GetInstance<ILoggingService>();
+                return CommonServiceLocator.ServiceLocator.Current.GetInstance<ILoggingService>();
             }
         }
     }

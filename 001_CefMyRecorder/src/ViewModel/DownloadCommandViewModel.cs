@@ -63,7 +63,7 @@ namespace Cef.MyRecorder.ViewModel
         public DownloadCommandStoreFileMode StoreFile
         {
             // Returns None when no command is wrapped.
-            get { return Command != null ? Command.StoreFile : DownloadCommandStoreFileMode.None; }
+            get { return Command != null ? Command.StoreFile : DownloadCommandStoreFileMode.No; }
         }
 
         public RelayCommand OpenDirectoryCommand { get; private set; }

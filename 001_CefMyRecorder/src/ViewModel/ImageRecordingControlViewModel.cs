@@ -145,10 +145,10 @@ namespace Cef.MyRecorder.ViewModel
                     host.SimulateMouseClick(centerX, centerY);
                     break;
 
-                // Both kinds type TypedValue. Only LeftClick clicks the center first.
-                case ImageCommandKind.LeftClick:
-                case ImageCommandKind.DoubleClick:
-                    if (SelectedAction == ImageCommandKind.LeftClick)
+                // Both kinds type TypedValue. Only TypeAndImage clicks the center first.
+                case ImageCommandKind.TypeAndImage:
+                case ImageCommandKind.Type:
+                    if (SelectedAction == ImageCommandKind.TypeAndImage)
                     {
                         host.SimulateMouseClick(centerX, centerY);
                     }

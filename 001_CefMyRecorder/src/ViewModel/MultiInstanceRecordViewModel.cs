@@ -47,7 +47,7 @@ namespace Cef.MyRecorder.ViewModel
         private bool _canRecord;
         private bool _isRecording;
         private bool _showConfidenceLevelWizard;
-        private bool _autostart;
+        internal bool _autostart;
         private DispatcherTimer _imageCommandThrottle;
         private DateTime _imageCommandThrottleStartDate;
         private DownloadCommand _lastDownloadCommand;
@@ -58,25 +58,21 @@ namespace Cef.MyRecorder.ViewModel
         public MultiInstanceRecordViewModel(bool autostart = false)
         {
             CreationDate = DateTime.Now;
-            var cfgSrv = ServiceLocator.ApplicationConfigurationService;
             //
             // Record engine
             //
             _recordEngine = new WpfRecordEngine();
-            (_recordEngine.Parameters)["DownloadDirectory"] = cfgSrv.GetDownloadDirectory(true);
-            (_recordEngine.Parameters)["FindImageCommandTimeout"] = cfgSrv.GetFindImageTimeout();
             _recordEngine.CommandRecorded += HandleRecordEngineCommandRecorded;
             _recordEngine.CommandRemoved += HandleRecordEngineCommandRemoved;
             //
             // Replay engine
             //
             _replayEngine = new WpfReplayEngine();
-            (_replayEngine.Parameters)["DownloadDirectory"] = cfgSrv.GetDownloadDirectory(true);
-            (_replayEngine.Parameters)["FindImageCommandTimeout"] = cfgSrv.GetFindImageTimeout();
             _replayEngine.PlayingCommand += HandleReplayEnginePlayingCommand;
             _replayEngine.CommandPlayed += HandleReplayEngineCommandPlayed;
             _replayEngine.ReplayStarted += HandleReplayEngineReplayStarted;
             _replayEngine.ReplayStopped += HandleReplayEngineReplayStopped;
+            ApplySettings();
             //
             // Image command throttle (allow intermediate display)
             //
@@ -93,6 +89,13 @@ namespace Cef.MyRecorder.ViewModel
             ImageRecording = new ImageRecordingControlViewModel();
             ImageRecording.CommandAdded += HandleImageCommandAdded;
             ConfidenceLevelTesting = new ConfidenceLevelControlViewModel();
+            ConfidenceLevelTesting.Closed += (s, e) => ShowConfidenceLevelWizard = false;
+            // Each image row can open the confidence level check for its command.
+            RecordedCommands.CollectionChanged += (s, e) =>
+            {
+                foreach (var icvm in (e.NewItems ?? new object[0]).OfType<ImageCommandViewModel>())
+                    icvm.ConfidenceLevelRequested += HandleConfidenceLevelRequested;
+            };
             RecordCommand = new RelayCommand(
                 StartRecording,
                 CanStartRecording
@@ -120,6 +123,24 @@ namespace Cef.MyRecorder.ViewModel
                       && SelectedBrowserTab != null && SelectedBrowserTab.IsLoaded
                 );
             _autostart = autostart;
+        }
+        /// <summary>
+        /// Both engines get the same download directory and image search timeout from the
+        /// settings, the replay engine also its speed. Called again once the settings are applied.
+        /// </summary>
+        public void ApplySettings()
+        {
+            var cfgSrv = ServiceLocator.ApplicationConfigurationService;
+            (_recordEngine.Parameters)["DownloadDirectory"] = cfgSrv.GetDownloadDirectory(true);
+            (_recordEngine.Parameters)["FindImageCommandTimeout"] = cfgSrv.GetFindImageTimeout();
+            (_replayEngine.Parameters)["DownloadDirectory"] = cfgSrv.GetDownloadDirectory(true);
+            (_replayEngine.Parameters)["FindImageCommandTimeout"] = cfgSrv.GetFindImageTimeout();
+            _replayEngine.ReplaySpeed = cfgSrv.GetReplaySpeed();
+        }
+        private void HandleConfidenceLevelRequested(object sender, ImageCommandViewModelEventArgs e)
+        {
+            ConfidenceLevelTesting.EditedCommand = e.Command;
+            ShowConfidenceLevelWizard = true;
         }
         /// <summary>
         /// Any active recording or replay is stopped before the base close runs.
@@ -431,7 +452,7 @@ namespace Cef.MyRecorder.ViewModel
         {
             return IsRecording || IsReplaying;
         }
-        public void StopRecordOrReplay()
+        public virtual void StopRecordOrReplay()
         {
             if (!IsRecording && !IsReplaying)
                 return;
@@ -466,7 +487,7 @@ namespace Cef.MyRecorder.ViewModel
                 _recordEngine.RecordCommand(new ScreenshotCommand
                 {
                     File = screenshotPath,
-                    Mode = fullscreen ? ScreenshotCommandMode.Fullscreen : ScreenshotCommandMode.Window
+                    Mode = fullscreen ? ScreenshotCommandMode.Full : ScreenshotCommandMode.Partial
                 });
             }
             else
@@ -479,7 +500,7 @@ namespace Cef.MyRecorder.ViewModel
         {
             return RecordedCommands.Count > 0;
         }
-        public void SaveRecord()
+        public virtual void SaveRecord()
         {
             if (!CanSaveRecord())
                 return;
@@ -487,15 +508,13 @@ namespace Cef.MyRecorder.ViewModel
             var record = _recordEngine.CreateRecord() as Record;
             if (record != null)
             {
-                // In the saved JSON, image paths are reduced to the file name. Only RequireValue
-                // keeps its recorded coordinates; the other modes have X and Y cleared.
+                // In the saved JSON, image paths are reduced to the file name by ImageCommand itself;
+                // the record kept for replay keeps the full paths, so its images are still found.
+                // Only Type, which has no image, keeps its recorded coordinates; the other modes
+                // have X and Y cleared and get them from the image search.
                 foreach (ImageCommand rc in record.Commands.OfType<ImageCommand>())
                 {
-                    if (!string.IsNullOrWhiteSpace(rc.Image))
-                    {
-                        rc.Image = Path.GetFileName(rc.Image);
-                    }
-                    if (!(rc.Mode == ImageCommandKind.RequireValue))
+                    if (!(rc.Mode == ImageCommandKind.Type))
                     {
                         rc.X = null;
                         rc.Y = null;
@@ -509,6 +528,13 @@ namespace Cef.MyRecorder.ViewModel
 
             // The saved record becomes what the next replay uses.
             ReplayableRecord = record;
+        }
+        /// <summary>
+        /// Sets a replay parameter for the following replays, as a played ParameterCommand does.
+        /// </summary>
+        public void SetReplayParameter(string name, object value)
+        {
+            (_replayEngine.Parameters)[name] = value;
         }
         public void ShowHideConfidenceLevelWizard()
         {
@@ -554,7 +580,7 @@ namespace Cef.MyRecorder.ViewModel
                 //
                 // If image comparison, store extracted image
                 // 
-                if (e.Mode == ImageCommandKind.RequireImage || e.Mode == ImageCommandKind.RequireImageOccurrences)
+                if (e.Mode != ImageCommandKind.Type)
                 {
                     // Only the image comparison modes keep the captured file; for the other modes
                     // it is deleted.
@@ -577,11 +603,13 @@ namespace Cef.MyRecorder.ViewModel
                 _recordEngine.RecordCommand(new ImageCommand
                 {
                     // Image
-                    Image = (e.Mode == ImageCommandKind.RequireImage || e.Mode == ImageCommandKind.RequireImageOccurrences) ? e.Image : null,
+                    Image = (e.Mode != ImageCommandKind.Type) ? e.Image : null,
                     // Mode
                     Mode = e.Mode,
                     // Value
-                    Value = (e.Mode == ImageCommandKind.ExtractValue || e.Mode == ImageCommandKind.RequireValue) ? e.TypedValue : null,
+                    Value = (e.Mode == ImageCommandKind.TypeAndImage || e.Mode == ImageCommandKind.Scroll || e.Mode == ImageCommandKind.Type) ? e.TypedValue : null,
+                    // Confidence
+                    ConfidenceLevel = e.ConfidenceLevel,
                     // Comment
                     Comment = e.TypedComment,
                     X = (int)(e.ImageX + e.ImageWidth / 2d),
@@ -974,8 +1002,8 @@ namespace Cef.MyRecorder.ViewModel
                     Url = e.Url,
                     File = string.IsNullOrWhiteSpace(e.DownloadFilePath) ? Path.GetFileName(exectedUri.LocalPath) : e.Url.Split('/').Last(),
                     StoreFile = e.IsDownloading
-                         ? DownloadCommandStoreFileMode.RequireDownloadedFile
-                         : DownloadCommandStoreFileMode.RequireOpenWindow
+                         ? DownloadCommandStoreFileMode.Yes
+                         : DownloadCommandStoreFileMode.No
                 });
             }
             else 
@@ -986,7 +1014,7 @@ namespace Cef.MyRecorder.ViewModel
                 // consumed so a later identical URL is not answered with stale settings.
                 if (_lastDownloadCommand != null && _lastDownloadCommand.Url == e.Url)
                 {
-                    e.IsDownloading = _lastDownloadCommand.StoreFile == DownloadCommandStoreFileMode.RequireDownloadedFile;
+                    e.IsDownloading = _lastDownloadCommand.StoreFile == DownloadCommandStoreFileMode.Yes;
                     e.DownloadFilePath = _lastDownloadCommand.File;
                     _lastDownloadCommand = null;
                 }
@@ -1001,7 +1029,7 @@ namespace Cef.MyRecorder.ViewModel
             {
                 _recordEngine.RecordCommand(new MouseCommand
                 {
-                    Mode = MouseCommandKind.ButtonDown,
+                    Mode = MouseCommandKind.Down,
                     Button = e.Button,
                     X = Convert.ToInt32(e.Position.X),
                     Y = Convert.ToInt32(e.Position.Y)
@@ -1017,7 +1045,7 @@ namespace Cef.MyRecorder.ViewModel
             {
                 _recordEngine.RecordCommand(new MouseCommand
                 {
-                    Mode = MouseCommandKind.ButtonUp,
+                    Mode = MouseCommandKind.Up,
                     Button = e.Button,
                     X = Convert.ToInt32(e.Position.X),
                     Y = Convert.ToInt32(e.Position.Y)

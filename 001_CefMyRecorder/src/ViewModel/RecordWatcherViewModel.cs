@@ -75,8 +75,8 @@ namespace Cef.MyRecorder.ViewModel
 
         private void CheckAvailableRecords()
         {
-            var saveDirectory = ServiceLocator.ApplicationConfigurationService.GetSaveDirectory(autoCreate: true);
-            var imageDirectory = ServiceLocator.ApplicationConfigurationService.GetImageDirectory(autoCreate: true);
+            var saveDirectory = ServiceLocator.ApplicationConfigurationService.GetSaveDirectory(true);
+            var imageDirectory = ServiceLocator.ApplicationConfigurationService.GetImageDirectory(true);
 
             // Returns before HasAvailableRecords is recomputed, so the flag keeps its previous
             // value.
@@ -166,7 +166,7 @@ namespace Cef.MyRecorder.ViewModel
             if (_availableRecordWatcher != null) return;
             _availableRecordWatcher = new FileSystemWatcher
             {
-                Path = ServiceLocator.ApplicationConfigurationService.GetSaveDirectory(autoCreate: true),
+                Path = ServiceLocator.ApplicationConfigurationService.GetSaveDirectory(true),
                 NotifyFilter = NotifyFilters.FileName | NotifyFilters.LastWrite | NotifyFilters.LastAccess,
                 Filter = "*.*",
             };

@@ -28,8 +28,8 @@ namespace Cef.MyRecorder.ViewModel
 
         public ScreenshotCommandMode Mode
         {
-            // A missing command is reported as BitmapScreenshot.
-            get { return Command == null ? ScreenshotCommandMode.BitmapScreenshot : Command.Mode; }
+            // A missing command is reported as the model's unset mode, 0.
+            get { return Command == null ? default(ScreenshotCommandMode) : Command.Mode; }
         }
 
         public RelayCommand OpenFileCommand { get; private set; }

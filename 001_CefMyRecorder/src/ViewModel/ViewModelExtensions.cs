@@ -35,7 +35,7 @@ namespace Cef.MyRecorder.ViewModel
             if (command is MouseCommand)
             {
                 // Mouse commands split on mode: only wheel events get the wheel view model.
-                if ((command as MouseCommand).Mode == MouseCommandKind.MouseWheel)
+                if ((command as MouseCommand).Mode == MouseCommandKind.Wheel)
                     return new MouseWheelCommandViewModel(command as MouseCommand);
                 else
                     return new MouseCommandViewModel(command as MouseCommand);
@@ -150,7 +150,9 @@ namespace Cef.MyRecorder.ViewModel
             if (record == null || viewModel == null)
                 return;
 
-            viewModel.Filepath = record.Filepath;
+            // The view model's Filepath is the record's name, which the save dialog proposes and
+            // the saved file and image names are built from.
+            viewModel.Filepath = record.Name;
             viewModel.CreationDate = record.CreationDate;
             viewModel.RecordingMode = record.Commands.Any(r => r is MouseCommand) ? RecordRecordingMode.Mouse : RecordRecordingMode.Image;
             viewModel.ReplayableRecord = record;

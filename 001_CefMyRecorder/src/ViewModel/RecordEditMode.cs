@@ -1,0 +1,8 @@
+namespace Cef.MyRecorder.ViewModel
+{
+    public enum RecordEditMode
+    {
+        Edit,
+        Replay
+    }
+}
