@@ -203,9 +203,9 @@ namespace JSONEditor
                     case "Mouse":
                         CommandName = "Mouse";
                         // CommandMode has to be set before the ComboBox is built, because the
-                        // ComboBox takes its initial value from it. Any insert or remove the
-                        // CommandMode setter makes is discarded by the Clear that follows.
-                        CommandMode = MouseModes.Move;
+                        // ComboBox takes its initial value from it. The field is set, as the
+                        // CommandMode setter would insert into or remove from the old values.
+                        _commandMode = MouseModes.Move;
                         Values.Clear();
                         Values.Add(new ComboBox("MouseModes") { PropertyName = "Mode", PropertyValue = CommandMode });
                         Values.Add(new IntegerTextBox() { PropertyName = "X", PropertyValue = 0 });
@@ -403,7 +403,7 @@ namespace JSONEditor
                         Values.Clear();
                         Values.Add(new TextBox() { PropertyName = "Url", PropertyValue = "" });
                         Values.Add(new TextBox() { PropertyName = "File", PropertyValue = "" });
-                        Values.Add(new TextBox() { PropertyName = "StoreFile", PropertyValue = "" });
+                        Values.Add(new TextBox() { PropertyName = "StoreFile", PropertyValue = "Yes" });
                         break;
 
                     case "Upload":

@@ -35,6 +35,7 @@ namespace JSONEditor
 
             MemoryStream screenStream = new MemoryStream();
             screen.Save(screenStream, System.Drawing.Imaging.ImageFormat.Png);
+            screenStream.Position = 0;
 
             Canvas canvas = new Canvas { Background = new ImageBrush(BitmapFrame.Create(screenStream)) };
             Rectangle selection = new Rectangle { Stroke = Brushes.Red, StrokeThickness = 1 };

@@ -70,6 +70,7 @@ namespace JSONEditor
         {
             var ms = new System.IO.MemoryStream();
             bitmap.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
+            ms.Position = 0;
             return System.Drawing.Image.FromStream(ms);
         }
 
