@@ -69,11 +69,9 @@ namespace Cef.MyRecorder.Service
                                 // The answer is one line, so line breaks in a message are flattened.
                                 streamWriter.WriteLine(command + "|" + parameter + "|" + code + "|" + (message ?? string.Empty).Replace("\r", " ").Replace("\n", " "));
 
-                                if (command == "Close")
-                                {
-                                    Application.Current.Dispatcher.Invoke(() => Application.Current.Shutdown());
-                                    return;
-                                }
+                                // Close ends the client's session: the client ends a recorder
+                                // it started itself, an attached one runs on for the next one.
+                                if (command == "Close") break;
                             }
                         }
                     }
@@ -141,32 +139,38 @@ namespace Cef.MyRecorder.Service
                 return -2;
             }
 
-            var loadError = OnUi(vm =>
-            {
-                var recordViewModel = new RecordViewModel(recordFilePath);
-                var record = recordViewModel.Record;
-                if (record == null) return recordViewModel.ErrorText;
-
-                vm.InitializeFromRecord(record);
-                vm.EditMode = RecordEditMode.Replay;
-                return null;
-            });
-            if (loadError != null)
-            {
-                message = $"Record '{parameter}' does not load: {loadError}";
-                return -3;
-            }
-
-            WaitUntilReady();
-
             using (var replayStopped = new ManualResetEventSlim())
             {
                 EventHandler<EventArgs> handleReplayStopped = (s, e) => replayStopped.Set();
+                var loadError = OnUi(vm =>
+                {
+                    var recordViewModel = new RecordViewModel(recordFilePath);
+                    var record = recordViewModel.Record;
+                    if (record == null) return recordViewModel.ErrorText;
+
+                    // The replay starts by itself once the record's first page has loaded.
+                    vm.InitializeFromRecord(record, true);
+                    vm.EditMode = RecordEditMode.Replay;
+                    vm.ReplayStopped += handleReplayStopped;
+                    return null;
+                });
+                if (loadError != null)
+                {
+                    message = $"Record '{parameter}' does not load: {loadError}";
+                    return -3;
+                }
+
+                WaitUntilReady();
+
+                // A record that opens no page of its own replays on the page already loaded.
                 var isReplaying = OnUi(vm =>
                 {
-                    vm.ReplayStopped += handleReplayStopped;
-                    vm.StartReplaying();
-                    return vm.IsReplaying;
+                    if (vm._autostart)
+                    {
+                        vm._autostart = false;
+                        vm.StartReplaying();
+                    }
+                    return vm.IsReplaying || replayStopped.IsSet;
                 });
                 if (isReplaying) replayStopped.Wait();
 

@@ -695,6 +695,7 @@ namespace Cef.MyRecorder.ViewModel
 
                 (_recordEngine.Parameters)["AutoAppendWaitCommands"] = value == RecordRecordingMode.Mouse;
                 (_recordEngine.Parameters)["AggregateTypeCharCommands"] = value == RecordRecordingMode.Mouse;
+                CheckCommandsCanExecute();
             }
         }
         public RecordEditMode EditMode
