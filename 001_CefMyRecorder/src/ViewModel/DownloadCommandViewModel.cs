@@ -62,7 +62,7 @@ namespace Cef.MyRecorder.ViewModel
 
         public DownloadCommandStoreFileMode StoreFile
         {
-            // Returns None when no command is wrapped.
+            // Returns No when no command is wrapped.
             get { return Command != null ? Command.StoreFile : DownloadCommandStoreFileMode.No; }
         }
 

@@ -6,7 +6,6 @@ namespace CefSharp
 {
     public class CefSettings
     {
-        public string CachePath { get; set; }
     }
 
     public static class Cef

@@ -3,7 +3,7 @@ namespace MahApps.Metro.Controls.Dialogs
 {
     public class MetroDialogSettings
     {
-        public string AffirmativeButtonText { get; set; } = "OK";
-        public string NegativeButtonText { get; set; } = "Cancel";
+        public string AffirmativeButtonText { get; set; }
+        public string NegativeButtonText { get; set; }
     }
 }
