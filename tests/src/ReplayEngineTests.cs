@@ -26,9 +26,9 @@ namespace Cef.MyRecorder.Tests
             private readonly ManualResetEventSlim _paused = new ManualResetEventSlim();
             private readonly ManualResetEventSlim _stopped = new ManualResetEventSlim();
 
-            public Player(IRecord record, IRecordCommand pauseAt = null)
+            public Player(IRecord record, IRecordCommand pauseAt = null, ConsoleReplayEngine engine = null)
             {
-                Engine = new ConsoleReplayEngine(record);
+                Engine = engine ?? new ConsoleReplayEngine(record);
                 Engine.ReplayStarted += (s, e) => Events.Add("started");
                 Engine.ReplayPaused += (s, e) => Events.Add("paused");
                 Engine.ReplayStopped += (s, e) => { Events.Add("stopped"); _stopped.Set(); };
@@ -61,6 +61,17 @@ namespace Cef.MyRecorder.Tests
             public void Dispose()
             {
                 Engine.Dispose();
+            }
+        }
+
+        /// <summary>
+        /// An engine with a play interval, as the WPF engine sets one for its replay speed.
+        /// </summary>
+        private sealed class SlowEngine : ConsoleReplayEngine
+        {
+            public SlowEngine(IRecord record) : base(record)
+            {
+                PlayInterval = 200;
             }
         }
 
@@ -113,6 +124,22 @@ namespace Cef.MyRecorder.Tests
                 player.WaitStopped();
 
                 Assert.Equal(waited, watch.ElapsedMilliseconds >= 900);
+            }
+        }
+
+        [Fact]
+        public void CommandsArePlayedThePlayIntervalApart()
+        {
+            Record record = Navigations(3);
+
+            using (var player = new Player(record, engine: new SlowEngine(record)))
+            {
+                Stopwatch watch = Stopwatch.StartNew();
+                player.Engine.Start();
+                player.WaitStopped();
+
+                Assert.Equal<IRecordCommand>(record.Commands, player.Played);
+                Assert.True(watch.ElapsedMilliseconds >= 390);
             }
         }
 
