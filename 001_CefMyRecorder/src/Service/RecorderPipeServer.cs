@@ -148,9 +148,7 @@ namespace Cef.MyRecorder.Service
                     var record = recordViewModel.Record;
                     if (record == null) return recordViewModel.ErrorText;
 
-                    // The replay starts by itself once the record's first page has loaded.
-                    vm.InitializeFromRecord(record, true);
-                    vm.EditMode = RecordEditMode.Replay;
+                    vm.OpenRecord(record, true);
                     vm.ReplayStopped += handleReplayStopped;
                     return null;
                 });

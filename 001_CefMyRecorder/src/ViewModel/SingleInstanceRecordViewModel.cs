@@ -28,14 +28,19 @@ namespace Cef.MyRecorder.ViewModel
             Address = cfgSrv.GetStartupPageUrl();
 
             RecordWatcher = new RecordWatcherViewModel();
-            // An opened record is ready to replay.
-            RecordWatcher.OpenRecordRequested += (s, r) =>
-            {
-                this.InitializeFromRecord(r.Record);
-                EditMode = RecordEditMode.Replay;
-            };
+            RecordWatcher.OpenRecordRequested += (s, r) => OpenRecord(r.Record);
 
             ShowApplicationConfigurationDialogCommand = new RelayCommand(ShowApplicationConfigurationDialog);
+        }
+
+        /// <summary>
+        /// An opened record is ready to replay; with autostart its replay starts once its page has
+        /// loaded.
+        /// </summary>
+        public void OpenRecord(Record record, bool autostart = false)
+        {
+            this.InitializeFromRecord(record, autostart);
+            EditMode = RecordEditMode.Replay;
         }
 
         /// <summary>
