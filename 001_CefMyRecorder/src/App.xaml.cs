@@ -19,6 +19,7 @@ namespace Cef.MyRecorder
             base.OnStartup(e);
 
             ServiceLocator.ApplicationConfigurationService.CheckAndCreateDirectories();
+            log4net.GlobalContext.Properties["UserDocDirectory"] = ServiceLocator.ApplicationConfigurationService.GetUserDocDirectory();
             XmlConfigurator.Configure();
             CefSharp.Cef.Initialize(new CefSharp.CefSettings());
 

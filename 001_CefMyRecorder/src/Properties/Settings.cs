@@ -15,7 +15,7 @@ namespace Cef.MyRecorder.Properties
         }
 
         /// <summary>
-        /// Folder of the saved records, relative to the Calmeza folder in the user's documents unless rooted.
+        /// Folder of the saved records, relative to the folder GetUserDocDirectory makes in the user's documents unless rooted.
         /// </summary>
         [UserScopedSetting]
         [DefaultSettingValue("Records")]

@@ -17,6 +17,8 @@ namespace Cef.MyRecorder.Service
 
         void CheckAndCreateDirectories();
 
+        string GetUserDocDirectory();
+
         string GetSaveDirectory(bool absolute = true);
 
         string GetImageDirectory(bool absolute = true);

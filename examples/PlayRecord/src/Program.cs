@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using Cef.MyRecorder.Pipe.ComHelper;
 
 namespace PlayRecord
@@ -26,10 +27,12 @@ namespace PlayRecord
                 return 1;
             }
 
-            result = recorder.play(args[1]);
+            // a record file given relative to this folder goes as its full path; a bare name is looked up in the save directory
+            var record = File.Exists(args[1]) ? Path.GetFullPath(args[1]) : args[1];
+            result = recorder.play(record);
             if (result == 1)
             {
-                Console.WriteLine("play succeeded: {0}", args[1]);
+                Console.WriteLine("play succeeded: {0}", record);
             }
             else
             {
