@@ -45,7 +45,9 @@ namespace Cef.MyRecorder.Control
             if (tab == null)
                 return;
 
-            var browser = new ChromiumWebBrowser { Address = tab.Address };
+            // The tab's address follows the page the browser shows.
+            var browser = new ChromiumWebBrowser();
+            browser.SetBinding(ChromiumWebBrowser.AddressProperty, new Binding("Address") { Source = tab, Mode = BindingMode.TwoWay });
 
             // The handlers are called on the browser's own threads; their events reach the view
             // model on the UI thread.

@@ -98,6 +98,11 @@ namespace Cef.MyRecorder.View
             this.lastColumnDef.MaxWidth = Double.PositiveInfinity;
         }
 
+        private void AvailableRecord_PreviewGotKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
+        {
+            ((ListBoxItem)sender).IsSelected = true;
+        }
+
         private void Text_Edit_Part_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
             var txt = sender as TextBox;

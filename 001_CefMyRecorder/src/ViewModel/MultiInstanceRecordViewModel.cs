@@ -311,15 +311,16 @@ namespace Cef.MyRecorder.ViewModel
             {
                 var icmd = e.Command as ImageCommand;
                 // A played image command that still has an image file but no X and Y is treated as
-                // "image not found": the replay stops and the selected row is flagged. This relies
-                // on PlayingCommand having already selected that row.
+                // "image not found": the selected row is flagged and the replay stops, so that
+                // ReplayStopped finds the flag. This relies on PlayingCommand having already
+                // selected that row.
                 if (!string.IsNullOrWhiteSpace(icmd.Image) && icmd.X == null && icmd.Y == null)
                 {
-                    _replayEngine.Stop();
-                    _imageCommandThrottle.Stop();
-
                     SelectedRecordedCommand.OnError = true;
                     SelectedRecordedCommand.OnErrorMessage = $"Unable to find image '{Path.GetFileName(icmd.Image)}'";
+
+                    _replayEngine.Stop();
+                    _imageCommandThrottle.Stop();
                 }
             }
         }
@@ -361,6 +362,10 @@ namespace Cef.MyRecorder.ViewModel
             {
                 CurrentLoopIndex = 1;
                 _remainingLoopCount = ReplayLoopCount;
+                foreach (BrowserTabViewModel tab in BrowserTabs)
+                {
+                    tab.CanNavigate = true;
+                }
                 RaiseReplayStopped();
             }
 
@@ -458,9 +463,16 @@ namespace Cef.MyRecorder.ViewModel
                 return;
 
             // Only the replay engine needs stopping; recording ends through the flag, which every
-            // input handler checks.
+            // input handler checks. The user's stop also ends the remaining loops.
             if (IsReplaying)
+            {
+                _remainingLoopCount = 1;
                 _replayEngine.Stop();
+            }
+            foreach (BrowserTabViewModel tab in BrowserTabs)
+            {
+                tab.CanNavigate = true;
+            }
 
             // Both flags are cleared because only one of them is set here.
             IsRecording = false;

@@ -25,8 +25,13 @@ namespace CefSharp.Wpf
 
     public class ChromiumWebBrowser : ContentControl, IWpfWebBrowser, IDisposable
     {
+        /// <summary>
+        /// A new address loads its page, as Load does.
+        /// </summary>
+        public static readonly DependencyProperty AddressProperty = DependencyProperty.Register(nameof(Address), typeof(string), typeof(ChromiumWebBrowser),
+            new PropertyMetadata(null, (d, e) => ((ChromiumWebBrowser)d).Load((string)e.NewValue)));
+
         private readonly StandInBrowser _browser;
-        private string _address;
 
         public ChromiumWebBrowser()
         {
@@ -36,8 +41,8 @@ namespace CefSharp.Wpf
 
         public string Address
         {
-            get { return _address; }
-            set { Load(value); }
+            get { return (string)GetValue(AddressProperty); }
+            set { SetValue(AddressProperty, value); }
         }
 
         public bool IsLoading { get; private set; }
@@ -67,7 +72,13 @@ namespace CefSharp.Wpf
         /// </summary>
         public void Load(string url)
         {
-            _address = url;
+            // A new address comes back here through its property's change.
+            if (Address != url)
+            {
+                Address = url;
+                return;
+            }
+
             IsLoading = true;
             Dispatcher.BeginInvoke(new Action(() =>
             {
@@ -80,7 +91,7 @@ namespace CefSharp.Wpf
 
         public void Reload(bool ignoreCache)
         {
-            Load(_address);
+            Load(Address);
         }
 
         public IBrowser GetBrowser()
