@@ -27,7 +27,8 @@ namespace PlayRecord
                 return 1;
             }
 
-            // a record file given relative to this folder goes as its full path; a bare name is looked up in the save directory
+            // A record file given relative to this folder goes as its full path; a bare name is
+            // looked up in the recorder's save directory.
             var record = File.Exists(args[1]) ? Path.GetFullPath(args[1]) : args[1];
             result = recorder.play(record);
             if (result == 1)
