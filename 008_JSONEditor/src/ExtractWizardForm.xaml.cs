@@ -362,9 +362,11 @@ namespace JSONEditor
             // Reset image and image details
             this.model.ImageData = mainViewModel.backupImages[model.OldImageName + model.OldImageExtension + ".BKUP"];
             // The size is read again so the canvas and border fit the restored image.
-            System.Drawing.Image picture = System.Drawing.Image.FromStream(new System.IO.MemoryStream(this.model.ImageData));
-            this.model.ImageWidth = picture.Width;
-            this.model.ImageHeight = picture.Height;
+            using (System.Drawing.Image picture = System.Drawing.Image.FromStream(new System.IO.MemoryStream(this.model.ImageData)))
+            {
+                this.model.ImageWidth = picture.Width;
+                this.model.ImageHeight = picture.Height;
+            }
 
             // Forces OK to store the restored data even if nothing else changed.
             ImageDataChanged = true;
@@ -440,6 +442,7 @@ namespace JSONEditor
                 this.model.ImageExtension = ".png";
                 this.model.ImageWidth = snippedImage.Width;
                 this.model.ImageHeight = snippedImage.Height;
+                snippedImage.Dispose();
                 this.model.ImageConfidence = (decimal)this.ConfidenceNumericUpDown.Value;
 
                 ImageDataChanged = true;
@@ -465,9 +468,11 @@ namespace JSONEditor
                 this.model.ImageExtension = System.IO.Path.GetExtension(dlg.SafeFileName);
                 this.model.ImageName = dlg.SafeFileName.Replace(this.model.ImageExtension, "");
 
-                System.Drawing.Image picture = System.Drawing.Image.FromStream(new System.IO.MemoryStream(this.model.ImageData));
-                this.model.ImageWidth = picture.Width;
-                this.model.ImageHeight = picture.Height;
+                using (System.Drawing.Image picture = System.Drawing.Image.FromStream(new System.IO.MemoryStream(this.model.ImageData)))
+                {
+                    this.model.ImageWidth = picture.Width;
+                    this.model.ImageHeight = picture.Height;
+                }
 
                 ImageDataChanged = true;
                 ReplaceOptionChosen = true;
@@ -486,9 +491,11 @@ namespace JSONEditor
             this.model.ImageExtension = System.IO.Path.GetExtension(imageName); //As suggested by MSDN
             this.model.ImageName = imageName.Replace(this.model.ImageExtension, "");
             
-            System.Drawing.Image picture = System.Drawing.Image.FromStream(new System.IO.MemoryStream(this.model.ImageData));
-            this.model.ImageWidth = picture.Width;
-            this.model.ImageHeight = picture.Height;
+            using (System.Drawing.Image picture = System.Drawing.Image.FromStream(new System.IO.MemoryStream(this.model.ImageData)))
+            {
+                this.model.ImageWidth = picture.Width;
+                this.model.ImageHeight = picture.Height;
+            }
 
             FileNameTextBox.Text = this.model.ImageName;
             ImageDataChanged = true;
@@ -809,9 +816,11 @@ namespace JSONEditor
 
             // Decoded with System.Drawing only to read the pixel size. Undecodable data throws
             // here.
-            System.Drawing.Image picture = System.Drawing.Image.FromStream(new System.IO.MemoryStream(imageData));
-            ImageWidth = picture.Width;
-            ImageHeight = picture.Height;
+            using (System.Drawing.Image picture = System.Drawing.Image.FromStream(new System.IO.MemoryStream(imageData)))
+            {
+                ImageWidth = picture.Width;
+                ImageHeight = picture.Height;
+            }
             ImageConfidence = imageConfidence;
         }
 

@@ -57,14 +57,15 @@ namespace JSONEditor {
             {
                 try
                 {
-                    System.Drawing.Image tempBitmap = System.Drawing.Image.FromStream(new MemoryStream(PropertyValue as byte[]));
-
-                    int width = tempBitmap.Width;
-                    int height = tempBitmap.Height;
-
-                    if (width > maxWidthSingleSizeRow || height > maxHeightSingleSizeRow)
+                    using (System.Drawing.Image tempBitmap = System.Drawing.Image.FromStream(new MemoryStream(PropertyValue as byte[])))
                     {
-                        return "Uniform";
+                        int width = tempBitmap.Width;
+                        int height = tempBitmap.Height;
+
+                        if (width > maxWidthSingleSizeRow || height > maxHeightSingleSizeRow)
+                        {
+                            return "Uniform";
+                        }
                     }
                 }catch
                 {
@@ -76,14 +77,15 @@ namespace JSONEditor {
             {
                 try
                 {
-                    System.Drawing.Image tempBitmap = System.Drawing.Image.FromStream(new MemoryStream(PropertyValue as byte[]));
-
-                    int width = tempBitmap.Width;
-                    int height = tempBitmap.Height;
-
-                    if (width > maxWidthDoubleSizeRow || height > maxHeightDoubleSizeRow)
+                    using (System.Drawing.Image tempBitmap = System.Drawing.Image.FromStream(new MemoryStream(PropertyValue as byte[])))
                     {
-                        return "Uniform";
+                        int width = tempBitmap.Width;
+                        int height = tempBitmap.Height;
+
+                        if (width > maxWidthDoubleSizeRow || height > maxHeightDoubleSizeRow)
+                        {
+                            return "Uniform";
+                        }
                     }
                 }
                 catch
