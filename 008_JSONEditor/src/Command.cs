@@ -124,6 +124,8 @@ namespace JSONEditor
                     _groupInfo = "Wait ";
                 else if (containsMouseMove)
                     _groupInfo = "Mouse Move ";
+                else
+                    _groupInfo = "";
 
                 // GroupCount is the live size of GroupMembers.
                 _groupInfo += "(" + GroupCount + ")";
