@@ -519,8 +519,8 @@ namespace JSONEditor
 
             if(mainViewModel.images.ContainsKey(model.ImageName + model.ImageExtension))  
             {
-                // Save the old backup image before you replace the images dictionary value
-                byte[] oldBackupImage = mainViewModel.images[model.ImageName + model.ImageExtension];
+                // Save the unmarked image under its old name before you replace the images dictionary value
+                byte[] oldBackupImage = mainViewModel.images[model.OldImageName + model.OldImageExtension];
 
                 // The result decides whether the overwrite prompt is shown. The edited command is
                 // passed along.
@@ -593,15 +593,16 @@ namespace JSONEditor
                             ((model.ImageName == model.OldImageName && !mainViewModel.backupImages.ContainsKey(model.ImageName + model.ImageExtension + ".BKUP")) ||
                                 (model.ImageName != model.OldImageName && !mainViewModel.backupImages.ContainsKey(model.OldImageName + model.OldImageExtension + ".BKUP"))))
                         {
-                            // oldBackupImage holds the images entry as it was before the
-                            // assignment above, so the unmarked image becomes the backup.
-                            mainViewModel.backupImages.Add(model.ImageName + model.ImageExtension + ".BKUP", oldBackupImage);
+                            // oldBackupImage holds this image's entry as it was before the
+                            // assignment above, so the unmarked image becomes the backup. It
+                            // replaces any backup of the image that a new name overwrites.
+                            mainViewModel.backupImages[model.ImageName + model.ImageExtension + ".BKUP"] = oldBackupImage;
                         }
                         // This next one happens if rectangles were drawn and the image name changed while a backup exists under the old name
                         else if (RectanglesDrawn() && model.ImageName != model.OldImageName && mainViewModel.backupImages.ContainsKey(model.OldImageName + model.OldImageExtension + ".BKUP"))
                         {
                             // Moves the backup from the old key to the new one.
-                            mainViewModel.backupImages.Add(model.ImageName + model.ImageExtension + ".BKUP", mainViewModel.backupImages[model.OldImageName + model.OldImageExtension + ".BKUP"]);
+                            mainViewModel.backupImages[model.ImageName + model.ImageExtension + ".BKUP"] = mainViewModel.backupImages[model.OldImageName + model.OldImageExtension + ".BKUP"];
                             mainViewModel.backupImages.Remove(model.OldImageName + model.OldImageExtension + ".BKUP");
                         }
                     }
