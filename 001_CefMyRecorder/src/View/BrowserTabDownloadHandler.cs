@@ -76,9 +76,9 @@ namespace Cef.MyRecorder.View
                 IsDownloading = true
             };
 
-            // Progress 0 marks a new download; the first update for a URL registers it and asks
-            // listeners whether to go on.
-            if (downloadItem.PercentComplete == 0)
+            // Progress 0 (or below 0 when the total size is unknown) marks a new download; the
+            // first update for a URL registers it and asks listeners whether to go on.
+            if (downloadItem.PercentComplete <= 0)
             {
                 if (!_downloadRequestMapper.ContainsKey(downloadItem.Url))
                 {
@@ -111,17 +111,23 @@ namespace Cef.MyRecorder.View
                     if (destPath != args.DownloadFilePath)
                     {
                         // Each later update at 100 percent cancels the pending move and schedules
-                        // a new one, so only the latest runs.
-                        if (_downloadRequestCancellation.ContainsKey(downloadItem.Url))
+                        // a new one, so only the latest runs. The map is shared with the moves,
+                        // which run on worker threads.
+                        CancellationToken token;
+                        lock (syncRoot)
                         {
-                            _downloadRequestCancellation[args.Url].Cancel();
-                            _downloadRequestCancellation.Remove(args.Url);
-                        }
+                            if (_downloadRequestCancellation.ContainsKey(downloadItem.Url))
+                            {
+                                _downloadRequestCancellation[args.Url].Cancel();
+                                _downloadRequestCancellation.Remove(args.Url);
+                            }
 
-                        _downloadRequestCancellation.Add(downloadItem.Url, new CancellationTokenSource());
+                            _downloadRequestCancellation.Add(downloadItem.Url, new CancellationTokenSource());
+                            token = _downloadRequestCancellation[args.Url].Token;
+                        }
                         // The 500 ms delay gives the browser time to release the file before it is
-                        // moved.
-                        var task = Task.Delay(500, _downloadRequestCancellation[args.Url].Token).ContinueWith((o) =>
+                        // moved; a cancelled delay moves nothing.
+                        var task = Task.Delay(500, token).ContinueWith((o) =>
                         {
                             // Returns quietly once the file has already been moved.
                             if (!File.Exists(args.DownloadFilePath)) return;
@@ -130,15 +136,16 @@ namespace Cef.MyRecorder.View
                                 // An existing file at the destination is replaced.
                                 if (File.Exists(destPath)) File.Delete(destPath);
                                 File.Move(args.DownloadFilePath, destPath);
-                                _downloadRequestCancellation.Remove(args.Url);
+                                lock (syncRoot) _downloadRequestCancellation.Remove(args.Url);
                             }
-                            catch
+                            catch (Exception ex)
                             {
-                                //  Prob the file is locked by the browser 
-                                //  will try again next download updated event
+                                //  Prob the file is locked by the browser; a later update at 100
+                                //  percent, if any, tries again
+                                ServiceLocator.LoggingService.Error(ex);
                             }
 
-                        });
+                        }, TaskContinuationOptions.OnlyOnRanToCompletion);
                     }
                 }
             }
