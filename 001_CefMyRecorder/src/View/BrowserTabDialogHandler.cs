@@ -34,9 +34,14 @@ namespace Cef.MyRecorder.View
                     callback.Continue(selectedAcceptFilter, new System.Collections.Generic.List<string>() { dialog.FileName });
                     RaiseUploadRequested(new BrowserTabUpdloadRequestEventArgs() { UploadFilePath = dialog.FileName });
                 }
+                else
+                {
+                    // An empty list of paths cancels the page's file request.
+                    callback.Continue(selectedAcceptFilter, new System.Collections.Generic.List<string>());
+                }
             }
             // Always returns true, so the browser never shows its own dialog; a cancelled picker
-            // leaves the callback unanswered.
+            // cancels the callback.
             return true;
         }
 
