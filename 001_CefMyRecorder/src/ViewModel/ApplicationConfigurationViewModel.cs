@@ -144,46 +144,43 @@ namespace Cef.MyRecorder.ViewModel
 
         public void OpenSelectSaveDirectoryDialog()
         {
-            var rootDir = ServiceLocator.ApplicationConfigurationService.GetApplicationDirectory();
+            var rootDir = ServiceLocator.ApplicationConfigurationService.GetUserDocDirectory();
 
             var directory = ServiceLocator.WindowService.ShowSelectDirectoryDialog();
 
             // A cancelled dialog gives a blank result, and the current value is kept.
             if (!string.IsNullOrWhiteSpace(directory))
             {
-                // Every occurrence of the application directory is removed, not only a leading
-                // one. A folder outside it stays a full path.
-                directory = directory.Replace(rootDir, string.Empty);
-                if (directory.Length > 2 && !System.IO.Path.IsPathRooted(directory))
-                    directory = directory.Substring(1);
+                // A folder inside the one that relative settings resolve against is kept relative
+                // to it; a folder outside it stays a full path.
+                if (directory.StartsWith(rootDir + System.IO.Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
+                    directory = directory.Substring(rootDir.Length + 1);
                 this.SaveDirectory = directory;
             }
         }
 
         public void OpenSelectImageDirectoryDialog()
         {
-            var rootDir = ServiceLocator.ApplicationConfigurationService.GetApplicationDirectory();
+            var rootDir = ServiceLocator.ApplicationConfigurationService.GetUserDocDirectory();
             var directory = ServiceLocator.WindowService.ShowSelectDirectoryDialog();
 
             if (!string.IsNullOrWhiteSpace(directory))
             {
-                directory = directory.Replace(rootDir, string.Empty);
-                if (directory.Length > 2 && !System.IO.Path.IsPathRooted(directory))
-                    directory = directory.Substring(1);
+                if (directory.StartsWith(rootDir + System.IO.Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
+                    directory = directory.Substring(rootDir.Length + 1);
                 this.ImageDirectory = directory;
             }
         }
 
         public void OpenSelectDownloadDirectoryDialog()
         {
-            var rootDir = ServiceLocator.ApplicationConfigurationService.GetApplicationDirectory();
+            var rootDir = ServiceLocator.ApplicationConfigurationService.GetUserDocDirectory();
             var directory = ServiceLocator.WindowService.ShowSelectDirectoryDialog();
 
             if (!string.IsNullOrWhiteSpace(directory))
             {
-                directory = directory.Replace(rootDir, string.Empty);
-                if (directory.Length > 2 && !System.IO.Path.IsPathRooted(directory))
-                    directory = directory.Substring(1);
+                if (directory.StartsWith(rootDir + System.IO.Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
+                    directory = directory.Substring(rootDir.Length + 1);
                 this.DownloadDirectory = directory;
             }
         }
