@@ -21,11 +21,12 @@ namespace Cef.MyRecorder.ViewModel
             if (Command != null)
             {                
                 // When the command has no file name, one is derived from the URL. A URL ending in
-                // /files/report.pdf gives report.pdf.
+                // /files/report.pdf?v=2 gives report.pdf; a URL that is not absolute gives its
+                // last segment.
                 if (string.IsNullOrWhiteSpace(Command.File))
                 {
-                    var uriResult = new Uri(Command.Url);
-                    Command.File = string.IsNullOrWhiteSpace(Command.Url) ? Path.GetFileName(uriResult.LocalPath) : Command.Url.Split('/').Last();
+                    Uri uriResult;
+                    Command.File = Uri.TryCreate(Command.Url, UriKind.Absolute, out uriResult) ? Path.GetFileName(uriResult.LocalPath) : (Command.Url ?? string.Empty).Split('/').Last();
                 }                
             }            
         }
