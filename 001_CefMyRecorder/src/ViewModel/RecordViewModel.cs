@@ -98,9 +98,9 @@ namespace Cef.MyRecorder.ViewModel
             // Parses the file first, so an unreadable record is never moved; this also refreshes
             // IsValid and ErrorText.
             var record = LoadRecordData();
-            // A blank name keeps the file at its old path, although the field keeps the typed
-            // value.
-            if (record == null || String.IsNullOrWhiteSpace(RecordFileName)) return;
+            // A blank name, or one that fails validation such as "..\x", keeps the file at its old
+            // path, although the field keeps the typed value.
+            if (record == null || String.IsNullOrWhiteSpace(RecordFileName) || this["RecordFileName"] != null) return;
 
             var currentPath = RecordFilePath;
             // Keeps the old folder and extension: "login" on "C:\rec\old.xkts" becomes
@@ -111,11 +111,15 @@ namespace Cef.MyRecorder.ViewModel
             try
             {
                 // On any failure, such as an existing target file, RecordFilePath keeps the old
-                // path.
+                // path and the error is shown.
                 File.Move(currentPath, newPath);
                 RecordFilePath = newPath;
             }
-            catch (Exception) { }
+            catch (Exception e)
+            {
+                ErrorText = e.Message;
+                IsValid = false;
+            }
         }
         #endregion
 
