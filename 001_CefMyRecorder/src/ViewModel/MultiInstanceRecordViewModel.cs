@@ -311,14 +311,15 @@ namespace Cef.MyRecorder.ViewModel
             {
                 var icmd = e.Command as ImageCommand;
                 // A played image command that still has an image file but no X and Y is treated as
-                // "image not found": the selected row is flagged and the replay stops, so that
-                // ReplayStopped finds the flag. This relies on PlayingCommand having already
-                // selected that row.
+                // "image not found": the selected row is flagged and the replay stops with its
+                // remaining loops, so that ReplayStopped finds the flag. This relies on
+                // PlayingCommand having already selected that row.
                 if (!string.IsNullOrWhiteSpace(icmd.Image) && icmd.X == null && icmd.Y == null)
                 {
                     SelectedRecordedCommand.OnError = true;
                     SelectedRecordedCommand.OnErrorMessage = $"Unable to find image '{Path.GetFileName(icmd.Image)}'";
 
+                    _remainingLoopCount = 1;
                     _replayEngine.Stop();
                     _imageCommandThrottle.Stop();
                 }
@@ -344,6 +345,8 @@ namespace Cef.MyRecorder.ViewModel
                 ServiceLocator.LoggingService.Info($"{Filepath}.json replay stopped (KO){Environment.NewLine}{msg}");
             }
 
+            // The counter of the last searched image stops with the replay.
+            _imageCommandThrottle.Stop();
             IsReplaying = false;
             CanReplay = RecordedCommands.Count > 0;
 
@@ -427,7 +430,9 @@ namespace Cef.MyRecorder.ViewModel
 
             IsReplaying = true;
 
-            // remove tabs while keeping 1st tab
+            // remove tabs while keeping 1st tab, which is selected first so that the engines leave
+            // the browsers disposed below
+            SelectedBrowserTab = BrowserTabs.First();
             foreach (BrowserTabViewModel tab in BrowserTabs.ToList().Skip(1))
             {
                 // Extra tabs are disposed before removal so their event handlers are detached;
@@ -574,8 +579,8 @@ namespace Cef.MyRecorder.ViewModel
                 return;
 
             // Failures while moving or deleting the capture are swallowed. The finally block
-            // records the command in every case. e.Image is changed before the move, so the
-            // recorded path is the new one even if the move fails.
+            // records the command in every case. e.Image is changed only once the move has
+            // succeeded, so a failed move records the capture where it still is.
             try
             {
                 //
@@ -588,7 +593,6 @@ namespace Cef.MyRecorder.ViewModel
                 // "tmp_0001.png" becomes "login_0001.png".
                 string newfile = Path.Combine(dir, Path.GetFileName(e.Image)
                                                       .Replace("tmp_", Filepath + "_"));
-                e.Image = newfile;
                 //
                 // If image comparison, store extracted image
                 // 
@@ -597,6 +601,7 @@ namespace Cef.MyRecorder.ViewModel
                     // Only the image comparison modes keep the captured file; for the other modes
                     // it is deleted.
                     File.Move(oldfile, newfile);
+                    e.Image = newfile;
                 }
                 else
                 {
@@ -656,12 +661,14 @@ namespace Cef.MyRecorder.ViewModel
             }
         }
         /// <summary>
-        /// A new-tab request opens the address in a new tab and is recorded as a plain navigation.
+        /// A new-tab request opens the address in a new tab and, while recording, is recorded as a
+        /// plain navigation.
         /// </summary>
         private void BrowserTabNewTabRequested(object sender, BrowserTabNewTabRequestedEventArgs e)
         {
             AddTab(e.Address);
-            _recordEngine.RecordCommand(new NavigateCommand { Url = e.Address });
+            if (IsRecording)
+                _recordEngine.RecordCommand(new NavigateCommand { Url = e.Address });
         }
 
         public string Filepath
