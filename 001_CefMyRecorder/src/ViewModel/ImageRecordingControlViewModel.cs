@@ -46,7 +46,7 @@ namespace Cef.MyRecorder.ViewModel
         private async Task<string> TakeImageAndCropAsync()
         {
             // Returns null when there is no browser or the region has zero size. If an error
-            // occurs during capture, it is logged and the path is still returned.
+            // occurs during capture, it is logged and null is returned as well.
             if (Browser == null) return null;
 
             // Prepare values to crop
@@ -110,6 +110,7 @@ namespace Cef.MyRecorder.ViewModel
                 catch (Exception ex)
                 {
                     ServiceLocator.LoggingService.Error(ex); 
+                    screenshotPath = null;
                 }
             }
 
@@ -175,8 +176,8 @@ namespace Cef.MyRecorder.ViewModel
                         }
 
                         // With nothing between the braces, {} is not a key group and is typed as
-                        // literal text.
-                        if (c == '}' && sbKey.Length > 1)
+                        // literal text, as is a closing brace with no opening brace before it.
+                        if (c == '}' && sbKey.Length > 1 && sbKey[0] == '{')
                         {
                             // Key names ignore case and spaces. Names other than the seven below
                             // are skipped without error.
@@ -241,6 +242,8 @@ namespace Cef.MyRecorder.ViewModel
             if (!CanAdd()) return;
 
             string screenshotPath = await TakeImageAndCropAsync();
+            // Only Type needs no image; the other actions add nothing without one.
+            if (screenshotPath == null && SelectedAction != ImageCommandKind.Type) return;
 
             // Provide correct values of typed value
             string value = string.IsNullOrWhiteSpace(TypedValue) ? null : TypedValue;
