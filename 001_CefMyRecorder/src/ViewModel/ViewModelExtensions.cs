@@ -262,63 +262,69 @@ namespace Cef.MyRecorder.ViewModel
                 if (Directory.Exists(tempDirPath))
                     Directory.Delete(tempDirPath, true);
 
-                ZipFile.ExtractToDirectory(path, tempDirPath);
-
-                // Make Dir Hidden
-                DirectoryInfo tempDir = new DirectoryInfo(tempDirPath);
-                tempDir.Attributes |= FileAttributes.Hidden;
-
-                // Copy JSON files to Saved directory
-                foreach (var f in Directory.GetFiles(tempDirPath, "*.json", SearchOption.TopDirectoryOnly))
+                // The temp directory is removed even when the extraction or a copy fails.
+                try
                 {
-                    // Every top-level JSON file goes to the same target name. If the archive holds
-                    // several, the last one copied wins, and the one loaded is the last one
-                    // GetFiles returns.
-                    string targetPath = Path.Combine(saveDirectory, fileName + ".json");
+                    ZipFile.ExtractToDirectory(path, tempDirPath);
 
-                    if (File.Exists(targetPath))
-                        File.Delete(targetPath);
+                    // Make Dir Hidden
+                    DirectoryInfo tempDir = new DirectoryInfo(tempDirPath);
+                    tempDir.Attributes |= FileAttributes.Hidden;
 
-                    File.Copy(f, targetPath, true);
+                    // Copy JSON files to Saved directory
+                    foreach (var f in Directory.GetFiles(tempDirPath, "*.json", SearchOption.TopDirectoryOnly))
+                    {
+                        // Every top-level JSON file goes to the same target name. If the archive
+                        // holds several, the last one copied wins, and the one loaded is the last
+                        // one GetFiles returns.
+                        string targetPath = Path.Combine(saveDirectory, fileName + ".json");
 
-                    // Load it
-                    path = targetPath;
-                }
+                        if (File.Exists(targetPath))
+                            File.Delete(targetPath);
+
+                        File.Copy(f, targetPath, true);
+
+                        // Load it
+                        path = targetPath;
+                    }
                 
-                // Make File Hidden
-                if (File.Exists(path))
-                {
-                    FileInfo saveRecordDir = new FileInfo(path);
-                    saveRecordDir.Attributes |= FileAttributes.Hidden;
+                    // Make File Hidden
+                    if (File.Exists(path))
+                    {
+                        FileInfo saveRecordDir = new FileInfo(path);
+                        saveRecordDir.Attributes |= FileAttributes.Hidden;
+                    }
+
+                    #region Init image directory property
+
+                    // The images go under the archive name without the GUID. That matches the
+                    // per-record folder InitializeFromRecord builds from record.Name.
+                    string imageDirectory = Path.Combine(imagesRootDir, name);
+
+                    // Check if image directory exists
+                    if (!Directory.Exists(imageDirectory))
+                    {
+                        Directory.CreateDirectory(imageDirectory);
+                    }
+
+                    #endregion
+
+                    // Move png files to Image directory (so the relative path works)
+                    foreach (var image in Directory.GetFiles(tempDirPath, "*.*", SearchOption.TopDirectoryOnly).Where(f=>f.EndsWith(".png") || f.EndsWith(".jpg")))
+                    {
+                        var imageFile = Path.GetFileName(image);
+                        var targetImagePath = Path.Combine(imageDirectory, imageFile);
+
+                        File.Copy(image, targetImagePath, true);
+                    }
                 }
-
-                #region Init image directory property
-
-                // The images go under the archive name without the GUID. That matches the
-                // per-record folder InitializeFromRecord builds from record.Name.
-                string imageDirectory = Path.Combine(imagesRootDir, name);
-
-                // Check if image directory exists
-                if (!Directory.Exists(imageDirectory))
+                finally
                 {
-                    Directory.CreateDirectory(imageDirectory);
-                }
-
-                #endregion
-
-                // Move png files to Image directory (so the relative path works)
-                foreach (var image in Directory.GetFiles(tempDirPath, "*.*", SearchOption.TopDirectoryOnly).Where(f=>f.EndsWith(".png") || f.EndsWith(".jpg")))
-                {
-                    var imageFile = Path.GetFileName(image);
-                    var targetImagePath = Path.Combine(imageDirectory, imageFile);
-
-                    File.Copy(image, targetImagePath, true);
-                }
-
-                // Clean up
-                if (Directory.Exists(tempDirPath))
-                {
-                    Directory.Delete(tempDirPath, true);
+                    // Clean up
+                    if (Directory.Exists(tempDirPath))
+                    {
+                        Directory.Delete(tempDirPath, true);
+                    }
                 }
             }
 
