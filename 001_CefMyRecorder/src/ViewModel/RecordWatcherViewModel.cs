@@ -21,6 +21,8 @@ namespace Cef.MyRecorder.ViewModel
         public RecordWatcherViewModel()
         {
             AvailableRecords = new ObservableCollection<RecordViewModel>();
+            // Follows every change of the list, the scan's and the watcher's alike.
+            AvailableRecords.CollectionChanged += (s, e) => HasAvailableRecords = AvailableRecords.Any();
 
             EditRecordCommand = new RelayCommand(OpenRecordFileInExplorer);
             OpenSelectedRecordCommand = new RelayCommand(OpenSelectedRecord);
@@ -78,8 +80,6 @@ namespace Cef.MyRecorder.ViewModel
             var saveDirectory = ServiceLocator.ApplicationConfigurationService.GetSaveDirectory(true);
             var imageDirectory = ServiceLocator.ApplicationConfigurationService.GetImageDirectory(true);
 
-            // Returns before HasAvailableRecords is recomputed, so the flag keeps its previous
-            // value.
             if (!Directory.Exists(saveDirectory)) return;
 
             // Compressed records are listed before plain ".json" ones.
@@ -95,8 +95,6 @@ namespace Cef.MyRecorder.ViewModel
                 AppendAvailableRecord(recordFilePath);
             }
 
-            // Recomputed only during a full scan; watcher additions and removals leave the flag as
-            // it was.
             HasAvailableRecords = AvailableRecords.Any();
         }
 
@@ -150,10 +148,10 @@ namespace Cef.MyRecorder.ViewModel
                 if (!e.OldName.EndsWith(".json") && !e.OldName.EndsWith(".xkts")) return;
 
                 // The old entry is always dropped; a new entry is created only when the target
-                // ends in ".xkts".
+                // ends in a record extension.
                 RemoveAvailableRecord(e.OldFullPath);
 
-                if (e.FullPath.EndsWith(".xkts"))
+                if (e.FullPath.EndsWith(".xkts") || e.FullPath.EndsWith(".json"))
                     AppendAvailableRecord(e.FullPath);
             });
         }
