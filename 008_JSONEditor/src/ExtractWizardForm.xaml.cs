@@ -368,6 +368,11 @@ namespace JSONEditor
                 this.model.ImageHeight = picture.Height;
             }
 
+            // The drawn rectangles go too, so OK does not render them onto the restored image.
+            // A selected one is deselected first, as a click on the window would.
+            Window1_MouseLeftButtonDown(sender, null);
+            canvas.Children.Clear();
+
             // Forces OK to store the restored data even if nothing else changed.
             ImageDataChanged = true;
         }
@@ -510,7 +515,8 @@ namespace JSONEditor
         private void OkayButton_Click(object sender, RoutedEventArgs e)
         {
             // Must run first so model.ImageData already contains the drawn rectangles before
-            // anything is stored.
+            // anything is stored. The unmarked data is kept for the case that nothing is stored.
+            byte[] unmarkedImageData = model.ImageData;
             CreateSaveBitmap();
 
             Command textCommand;
@@ -553,7 +559,9 @@ namespace JSONEditor
                         else
                         {
                             // Declining returns before any dictionary or command is changed, and
-                            // the dialog stays open.
+                            // the dialog stays open with the rectangles still on the unmarked
+                            // image.
+                            this.model.ImageData = unmarkedImageData;
                             return;
                         }
                     }
