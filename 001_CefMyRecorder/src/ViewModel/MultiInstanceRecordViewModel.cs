@@ -1011,16 +1011,15 @@ namespace Cef.MyRecorder.ViewModel
             {
                 // While recording, the user's answer decides both whether the file is downloaded
                 // now and which StoreFile mode is recorded. The file name comes from the URL's
-                // local path when no target path is set, otherwise from the last URL segment. For
-                // a URL ending in /a.pdf?v=2, the first gives a.pdf and the second gives
-                // a.pdf?v=2.
+                // local path when no target path is set, otherwise from that path, the name the
+                // file is stored under. A URL ending in /a.pdf?v=2 gives a.pdf.
                 e.IsDownloading = ServiceLocator.WindowService.ShowYesNoDialog("Do you really want to download this file?", "Confirm download");
 
                 var exectedUri = new Uri(e.Url);
                 _recordEngine.RecordCommand(new DownloadCommand
                 {
                     Url = e.Url,
-                    File = string.IsNullOrWhiteSpace(e.DownloadFilePath) ? Path.GetFileName(exectedUri.LocalPath) : e.Url.Split('/').Last(),
+                    File = string.IsNullOrWhiteSpace(e.DownloadFilePath) ? Path.GetFileName(exectedUri.LocalPath) : Path.GetFileName(e.DownloadFilePath),
                     StoreFile = e.IsDownloading
                          ? DownloadCommandStoreFileMode.Yes
                          : DownloadCommandStoreFileMode.No
