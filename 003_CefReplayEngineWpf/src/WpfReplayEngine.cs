@@ -100,7 +100,12 @@ namespace Cef.Replay.Engine.Wpf
         {
             // Clearing this lets later navigate commands load pages again once replay is stopped.
             _shouldSkipNav = false;
-            Application.Current.Dispatcher.Invoke(() => { base.Stop(); });
+            Application.Current.Dispatcher.Invoke(() =>
+            {
+                // A replay stopped while its first page loads does not start when the load ends.
+                if (null != Browser) Browser.LoadingStateChanged -= HandleBrowserLoadingState;
+                base.Stop();
+            });
         }
 
         /// <summary>
@@ -473,6 +478,7 @@ namespace Cef.Replay.Engine.Wpf
                 {
                     Browser.Load(navigateCommand.Url);
                 }
+                _shouldSkipNav = false;
             });
         }
 
@@ -630,8 +636,8 @@ namespace Cef.Replay.Engine.Wpf
 
             Application.Current.Dispatcher.Invoke(() =>
             {
-                // While this is set, navigate commands do not load anything. The first URL is
-                // already being loaded here, and loading it again would restart the page.
+                // While this is set, the next navigate command loads nothing and clears it: the
+                // first URL is already being loaded here, and loading it again would restart it.
                 _shouldSkipNav = true;
 
                 // The handler removes itself on the first state where loading has finished and
