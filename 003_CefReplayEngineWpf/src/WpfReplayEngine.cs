@@ -486,7 +486,7 @@ namespace Cef.Replay.Engine.Wpf
         /// Plays the specified screenshot command.
         /// </summary>
         /// <param name="screenshotCommand">The screenshot command.</param>
-        protected override async void PlayScreenshotCommand(ScreenshotCommand screenshotCommand)
+        protected override void PlayScreenshotCommand(ScreenshotCommand screenshotCommand)
         {
             if (null == screenshotCommand || string.IsNullOrWhiteSpace(screenshotCommand.File) || null == Browser)
                 return;
@@ -494,16 +494,22 @@ namespace Cef.Replay.Engine.Wpf
             base.PlayScreenshotCommand(screenshotCommand);
 
             var filename = Path.GetFileName(screenshotCommand.File);
-            // async void: exceptions from the screenshot or the move are not seen by the caller,
-            // and the replay moves on before the file is in place.
-            var tempPath = await Browser.TakeScreenshotAsync(filename, screenshotCommand.Mode == ScreenshotCommandMode.Full);
-            var destPath = Path.Combine(DownloadDirectory, filename);
-            if (destPath != tempPath)
+            // The replay waits until the file is in place. A capture that fails or gives no file,
+            // or a move that fails, leaves no screenshot and the replay goes on.
+            try
             {
-                // File.Move fails if the target exists, so any older screenshot with the same name
-                // is deleted first.
-                if (File.Exists(destPath)) File.Delete(destPath);
-                File.Move(tempPath, destPath);
+                var tempPath = Browser.TakeScreenshotAsync(filename, screenshotCommand.Mode == ScreenshotCommandMode.Full).Result;
+                var destPath = Path.Combine(DownloadDirectory, filename);
+                if (!string.IsNullOrWhiteSpace(tempPath) && destPath != tempPath)
+                {
+                    // File.Move fails if the target exists, so any older screenshot with the same name
+                    // is deleted first.
+                    if (File.Exists(destPath)) File.Delete(destPath);
+                    File.Move(tempPath, destPath);
+                }
+            }
+            catch (Exception)
+            {
             }
         }
 
