@@ -69,7 +69,7 @@ namespace Cef.Replay.Engine.Wpf
 
                 // A RenderTargetBitmap needs positive sizes. With one size at zero, the file is
                 // skipped but the path is still returned.
-                if (renderHeight > 0 || renderWidth > 0)
+                if (renderHeight > 0 && renderWidth > 0)
                 {
                     Application.Current.Dispatcher.Invoke(() =>
                     {
@@ -179,10 +179,16 @@ namespace Cef.Replay.Engine.Wpf
 
                 });
 
+                // A page that already fits the control needs no resize, so no new frame comes:
+                // the visible page is then the whole page.
+                if (width <= actualWidth && height <= actualHeight)
+                    return TakeVisiblePageScreenshotAsync(browser, screenshotName).Result;
+
                 // Three Rendering events are awaited after the resize, so the captured frame
                 // reflects the enlarged size and not a stale frame from before the resize.
                 var waitHandle = new AutoResetEvent(false);
                 var renderCount = 3;
+                var written = false;
                 EventHandler<CefSharp.Wpf.RenderingEventArgs> renderingHandler = null;
                 renderingHandler = (sender, e) =>
                 {
@@ -192,8 +198,16 @@ namespace Cef.Replay.Engine.Wpf
                         chromium.Rendering -= renderingHandler;
 
                         // This runs in the Rendering handler, so the bitmap is copied while CEF's
-                        // shared memory section still holds that frame.
-                        GenerateFullPageBitmap(e.BitmapInfo as InteropBitmapInfo, outputFilePath);
+                        // shared memory section still holds that frame. A failed write is
+                        // returned as no path, and the wait below ends either way.
+                        try
+                        {
+                            GenerateFullPageBitmap(e.BitmapInfo as InteropBitmapInfo, outputFilePath);
+                            written = true;
+                        }
+                        catch (Exception)
+                        {
+                        }
 
                         waitHandle.Set();
                     }
@@ -212,8 +226,7 @@ namespace Cef.Replay.Engine.Wpf
                         chromium.Height = height;
                 });
 
-                // This blocks until the third render. If the browser never paints again, for
-                // example because the size didn't change, it waits with no timeout.
+                // This blocks until the third render, with no timeout.
                 waitHandle.WaitOne();
                 waitHandle.Dispose();
 
@@ -228,7 +241,7 @@ namespace Cef.Replay.Engine.Wpf
                         chromium.ClearValue(FrameworkElement.WidthProperty);
                 });
 
-                return outputFilePath;
+                return written ? outputFilePath : null;
             });
         }
 
