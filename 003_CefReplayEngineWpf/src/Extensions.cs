@@ -374,13 +374,16 @@ namespace Cef.Replay.Engine.Wpf
             {
                 if (!uppercase)
                     c = c.ToString().ToLower()[0];
+                else
+                    c = c.ToString().ToUpper()[0];
                
-                host.SendKeyEvent((int)WM.KEYDOWN, c, 0);
+                // KEYDOWN and KEYUP carry the key code, and only CHAR the character.
+                host.SendKeyEvent((int)WM.KEYDOWN, charCode, 0);
                 // Backspace (8) and Tab (9) get only KEYDOWN and KEYUP. A CHAR for them would add
                 // a second backspace or tab.
                 if (charCode != 8 && charCode != 9)
                     host.SendKeyEvent((int)WM.CHAR, c, 0);
-                host.SendKeyEvent((int)WM.KEYUP, c, 0);
+                host.SendKeyEvent((int)WM.KEYUP, charCode, 0);
                 
             }
             else 
@@ -397,7 +400,8 @@ namespace Cef.Replay.Engine.Wpf
             if (host == null || string.IsNullOrEmpty(text))
                 return;
 
-            // Upper-casing is culture-invariant, unlike the ToLower used in SimulateTypeChar.
+            // Upper-casing is culture-invariant, unlike the ToLower and ToUpper used in
+            // SimulateTypeChar.
             if (uppercase)
                 text = text.ToUpperInvariant();
 
@@ -487,18 +491,20 @@ namespace Cef.Replay.Engine.Wpf
 
         public static bool IsChar(this int keyCode)
         {
+            // Page Up to Delete (33 to 46, the arrows among them) and F1 to F24 (112 to 135) type
+            // nothing, though their codes map to punctuation, symbols or letters: Delete gives '.'
+            // and F1 'p'.
+            if ((keyCode >= 33 && keyCode <= 46) || (keyCode >= 112 && keyCode <= 135))
+                return false;
+
             // Only the unshifted mapping is tested, so a key counts as a character if its French
             // unshifted output is one.
             var c = keyCode.ToChar();
-            // Enter (13) is excluded from whitespace, and the arrow keys 37 to 40 are excluded
-            // from punctuation because their codes map to '%', '&', '\'' and '(' . Symbols are
-            // accepted for every code.
+            // Enter (13) is excluded from whitespace.
             return (char.IsLetterOrDigit(c) ||
                (keyCode != 13 &&
                 char.IsWhiteSpace(c)) ||
-               (!(keyCode >= 37 &&
-                keyCode <= 40) &&
-               char.IsPunctuation(c)) ||
+               char.IsPunctuation(c) ||
                char.IsSymbol(c));
         }
     }
