@@ -537,9 +537,9 @@ namespace Cef.Replay.Engine.Wpf
                 // Quotes and newlines are escaped so the value stays inside the single-quoted JS
                 // string literal.
                 var escapedValue = (value ?? string.Empty).Replace("\\", "\\\\").Replace("'", "\\'").Replace("\r", "\\r").Replace("\n", "\\n");
-                // The value is set only when the active element already has a truthy value. If its
-                // value is empty, it is left unchanged.
-                var task = Browser.EvaluateScriptAsync($"(function() {{ if(document.activeElement && document.activeElement.value){{ document.activeElement.value = '{escapedValue}'; return true; }} return false; }})();");
+                // The value is set only when the active element has a value property, even an
+                // empty one.
+                var task = Browser.EvaluateScriptAsync($"(function() {{ if(document.activeElement && document.activeElement.value !== undefined){{ document.activeElement.value = '{escapedValue}'; return true; }} return false; }})();");
                 task.Wait();
             }
         }
@@ -614,11 +614,10 @@ namespace Cef.Replay.Engine.Wpf
 
                 foreach (var c in text)
                 {
-                    // Each character is sent as key-down, char and key-up. These are the Windows
-                    // WM_KEYDOWN, WM_CHAR and WM_KEYUP message codes.
-                    Host.SendKeyEvent(0x100, (int)c, 0);
+                    // Each character is sent as a Windows WM_CHAR message only: key-down and
+                    // key-up take key codes, and a character's code there is another key ('.'
+                    // is Delete).
                     Host.SendKeyEvent(0x102, (int)c, 0);
-                    Host.SendKeyEvent(0x101, (int)c, 0);
                 }
             });
         }
