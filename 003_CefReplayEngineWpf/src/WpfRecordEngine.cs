@@ -102,7 +102,7 @@ namespace Cef.Replay.Engine.Wpf {
             Task<JavascriptResponse> task = Browser.EvaluateScriptAsync("(function() { return (document.activeElement && document.activeElement.value) ? document.activeElement.value : ''; })();");
             task.Wait();
 
-            string value = (task.IsFaulted || !task.Result.Success ? task.Result.Message : (task.Result.Result == null ? string.Empty : task.Result.Result.ToString()));
+            string value = (task.IsFaulted || !task.Result.Success ? string.Empty : (task.Result.Result == null ? string.Empty : task.Result.Result.ToString()));
 
             return value;
         }
@@ -129,13 +129,15 @@ namespace Cef.Replay.Engine.Wpf {
                 if (charCommand.KeyCode == 13) {
                     // The value lookup blocks on a script call, so it runs on a worker task.
                     // Recording and clearing the select state go back through the dispatcher. Keys
-                    // other than Enter are discarded while a select box is open.
+                    // other than Enter are discarded while a select box is open. The task keeps its
+                    // own reference, as another Enter or a mouse up may clear the buffer meanwhile.
+                    var selectboxBuffer = _selectboxBuffer;
                     Task.Factory.StartNew(() => {
-                        _selectboxBuffer.Value = GetActiveElementValue();
+                        selectboxBuffer.Value = GetActiveElementValue();
 
                         Application.Current.Dispatcher.Invoke(() => {
                             _selectboxProcessingLastCommand = charCommand;
-                            RecordCommandInternal(_selectboxBuffer);
+                            RecordCommandInternal(selectboxBuffer);
                             _selectboxProcessing = false;
                             _selectboxBuffer = null;
                         });
@@ -248,7 +250,7 @@ namespace Cef.Replay.Engine.Wpf {
             // by the window size, so a replay opens the same page at the same size.
             if (this[0] == null) {
                 if (!(command is NavigateCommand)) {
-                    base.RecordCommand(new NavigateCommand() { Url = (Browser == null ? string.Empty : Browser.Address) });
+                    RecordCommandInternal(new NavigateCommand() { Url = (Browser == null ? string.Empty : Browser.Address) });
                 }
                 else {
                     RecordCommandInternal(command);
