@@ -502,8 +502,8 @@ namespace Cef.Replay.Engine.Wpf
                 var destPath = Path.Combine(DownloadDirectory, filename);
                 if (!string.IsNullOrWhiteSpace(tempPath) && destPath != tempPath)
                 {
-                    // File.Move fails if the target exists, so any older screenshot with the same name
-                    // is deleted first.
+                    // File.Move fails if the target exists, so any older screenshot with the same
+                    // name is deleted first.
                     if (File.Exists(destPath)) File.Delete(destPath);
                     File.Move(tempPath, destPath);
                 }
