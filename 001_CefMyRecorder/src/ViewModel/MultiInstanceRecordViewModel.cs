@@ -497,7 +497,17 @@ namespace Cef.MyRecorder.ViewModel
             // Always true, so Window mode is never recorded from here.
             var fullscreen = true;
             var dirScreenshots = ServiceLocator.ApplicationConfigurationService.GetImageDirectory(true);
-            var screenshotPath = await SelectedBrowserTab.Browser.TakeScreenshotAsync(Path.Combine(dirScreenshots, Filepath), fullscreen);
+            string screenshotPath = null;
+            try
+            {
+                screenshotPath = await SelectedBrowserTab.Browser.TakeScreenshotAsync(Path.Combine(dirScreenshots, Filepath), fullscreen);
+            }
+            catch (Exception ex)
+            {
+                ServiceLocator.LoggingService.Error(ex);
+            }
+            // A failed capture gives no file, so nothing is recorded or opened.
+            if (string.IsNullOrWhiteSpace(screenshotPath)) return;
 
             if (IsRecording)
             {
