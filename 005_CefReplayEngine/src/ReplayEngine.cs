@@ -25,8 +25,8 @@ namespace Cef.Replay.Engine
         private IRecordCommand[] _playCommands = null;
 
         /// <summary>
-        /// Position of the next command to play; reset to 0 on Stop but kept on Pause so Continue
-        /// resumes there.
+        /// Position of the next command to play; reset to 0 on Stop and when Record is set, but kept
+        /// on Pause so Continue resumes there.
         /// </summary>
         private int _playIndex = 0;
 
@@ -169,6 +169,9 @@ namespace Cef.Replay.Engine
 
             RaiseCommandPlayed(command);
 
+            // A Stop during the command disposed this tick's timer and reset the position.
+            if (sender != _playTimer) { return; }
+
             _playIndex++;
 			
             IRecordCommand nextCommand = _playCommands.Length > _playIndex ? _playCommands[_playIndex] : null;
@@ -187,9 +190,9 @@ namespace Cef.Replay.Engine
 
         public virtual void Start()
         {
-            // Start needs commands loaded through Record, and it does not reset _playIndex; a
-            // start after Pause resumes from the paused step.
-            if (IsPlaying || _playCommands == null) { return; }
+            // Start needs at least one command loaded through Record, and it does not reset
+            // _playIndex; a start after Pause resumes from the paused step.
+            if (IsPlaying || _playCommands == null || _playCommands.Length == 0) { return; }
 
             IsPlaying = true;
             IsPaused = false;
@@ -222,7 +225,7 @@ namespace Cef.Replay.Engine
         /// </summary>
         public virtual void Continue(IRecordCommand command = null)
         {
-            if (IsPlaying || _playCommands == null) { return; }
+            if (IsPlaying || _playCommands == null || _playCommands.Length == 0) { return; }
 
 	         if (command != null) {
 	                int index = Array.IndexOf(_playCommands, command);
@@ -281,6 +284,7 @@ namespace Cef.Replay.Engine
                 if (_record != null)
                 {
                     _playCommands = _record.Commands.ToArray();
+                    _playIndex = 0;
                 }
             }
         }

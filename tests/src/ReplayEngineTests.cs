@@ -181,5 +181,57 @@ namespace Cef.MyRecorder.Tests
                 Assert.Equal(new[] { "started", "paused", "stopped", "started", "stopped" }, player.Events);
             }
         }
+
+        [Fact]
+        public void StopDuringACommandStartsOverFromFirstCommand()
+        {
+            Record record = Navigations(2);
+            List<RecordCommand> c = record.Commands;
+
+            using (var player = new Player(record))
+            {
+                // As the recorder does when an image is not found and a loop is left to play.
+                player.Engine.CommandPlayed += (s, e) =>
+                {
+                    if (player.Played.Count == 1) { player.Engine.Stop(); player.Engine.Start(); }
+                };
+                player.Engine.Start();
+                player.WaitStopped();
+                player.WaitStopped();
+
+                Assert.Equal<IRecordCommand>(new[] { c[0], c[0], c[1] }, player.Played);
+            }
+        }
+
+        [Fact]
+        public void RecordSetWhilePausedStartsOverFromFirstCommand()
+        {
+            Record record = Navigations(3);
+            Record shorter = Navigations(1);
+            List<RecordCommand> c = record.Commands;
+
+            using (var player = new Player(record, pauseAt: c[1]))
+            {
+                player.Engine.Start();
+                player.WaitPaused();
+                player.Engine.Record = shorter;
+                player.Engine.Start();
+                player.WaitStopped();
+
+                Assert.Equal<IRecordCommand>(new[] { c[0], c[1], shorter.Commands[0] }, player.Played);
+            }
+        }
+
+        [Fact]
+        public void RecordWithoutCommandsDoesNotStart()
+        {
+            using (var player = new Player(new Record()))
+            {
+                player.Engine.Start();
+
+                Assert.False(player.Engine.IsPlaying);
+                Assert.Empty(player.Events);
+            }
+        }
     }
 }
