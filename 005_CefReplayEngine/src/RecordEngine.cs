@@ -110,10 +110,15 @@ namespace Cef.Replay.Engine
 
         public IRecordCommand this[int index]
         {
-            // An index out of range reads as null instead of throwing; the setter does not share
-            // this check and throws on a bad index.
+            // An index out of range reads as null instead of throwing. The setter ignores null and
+            // a command already in the list, as RecordCommand does, and throws on a bad index.
             get { return index >= 0 && index < _commands.Count ? _commands[index] : null; }
-            set { _commands[index] = value; }
+            set
+            {
+                if (value == null || _commands.Contains(value)) { return; }
+
+                _commands[index] = value;
+            }
         }
 
 
