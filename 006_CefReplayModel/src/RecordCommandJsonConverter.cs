@@ -64,7 +64,7 @@ namespace Cef.Replay.Model {
       RecordCommand command = Create(objectType, jObject);
       if (command == null)
         throw new InvalidOperationException(String.Format("Unknown Command type '{0}' at line {1}, position {2}",
-          jObject["Type"], (reader as JsonTextReader).LineNumber, (reader as JsonTextReader).LinePosition));
+          jObject["Type"], (reader as IJsonLineInfo)?.LineNumber, (reader as IJsonLineInfo)?.LinePosition));
 
       // Populate fills the public settable properties by name; Type has a private setter and keeps
       // the value set by the constructor.
