@@ -228,7 +228,7 @@ namespace Cef.MyRecorder.Pipe.Client
             {
                 var task = Task.Factory.StartNew(() =>
                 {
-                    while (true)
+                    while (!tcs.IsCancellationRequested)
                     {
                         RecorderPipeRequest recorderPipeRequest;
                         if (!context.Requests.TryPeek(out recorderPipeRequest)) break;
@@ -238,9 +238,9 @@ namespace Cef.MyRecorder.Pipe.Client
                     return true;
                 }, tcs.Token);
 
-                task.Wait(timeout);
+                var timedOut = !task.Wait(timeout);
                 tcs.Cancel();
-                return !task.IsCompleted;
+                return timedOut;
             }
         }
 
