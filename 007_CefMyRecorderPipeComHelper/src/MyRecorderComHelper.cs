@@ -29,6 +29,7 @@ namespace Cef.MyRecorder.Pipe.ComHelper {
                     }
                     if (rk != null) {
                         _appPath = (String)rk.GetValue("appPath");
+                        rk.Dispose();
                     }
                 }
                 return _appPath;
