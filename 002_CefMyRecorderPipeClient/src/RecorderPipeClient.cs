@@ -77,8 +77,9 @@ namespace Cef.MyRecorder.Pipe.Client
 
         /// <summary>
         /// Launches the executable with "-p &lt;pipeName&gt;" only when no process is attached yet,
-        /// then connects within 10 seconds. A missing pipe name or executable, or any failure,
-        /// leaves the pipe stream unset or unconnected without reporting it.
+        /// then connects within 10 seconds. A missing pipe name or executable leaves the context
+        /// unset; any failure clears it (ending a process started here), so that ContextCheck
+        /// reports it.
         /// </summary>
         private static void SetupContext(RecorderPipeContext context)
         {
@@ -105,6 +106,7 @@ namespace Cef.MyRecorder.Pipe.Client
             }
             catch (Exception)
             {
+                CleanupContext(context, true);
             }
         }
 

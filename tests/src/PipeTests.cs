@@ -97,6 +97,13 @@ namespace Cef.MyRecorder.Tests
             Assert.False(alone.Echo("hello"));
             Assert.Equal((-20, "No application found or created"), (alone.ErrorCode, alone.GetLastError()));
 
+            // A recorder file that does not start is no application either
+            string notStarting = Path.Combine(Folder, "not-starting");
+            File.WriteAllText(notStarting, string.Empty);
+            var failed = new RecorderPipeClient(notStarting);
+            Assert.False(failed.Open(true, 1000));
+            Assert.Equal(-20, failed.ErrorCode);
+
             string pipeName = NewPipeName();
             Task<List<string>> server = Serve(pipeName, line => line + (line.StartsWith("Play") ? "|-5|Script not found" : "|0|"));
             RecorderPipeClient client = Attach(pipeName);
