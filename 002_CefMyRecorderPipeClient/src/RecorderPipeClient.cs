@@ -353,8 +353,7 @@ namespace Cef.MyRecorder.Pipe.Client
             ContextCheck(_lastCreatedContext);
             if (ErrorCode != 0) return false;
 
-            // Key and value travel in one parameter joined by "\x0001", so neither may contain '|'
-            // without breaking the reply split.
+            // Key and value travel in one parameter joined by "\x0001".
             _lastCreatedContext.Requests.Enqueue(new RecorderPipeRequest { Command = "SetVariable", Parameter = key + "\x0001" + value });
             if (WaitProcessing(_lastCreatedContext, timeout))
             {
@@ -390,7 +389,9 @@ namespace Cef.MyRecorder.Pipe.Client
                 var resStr = _lastCreatedContext.Responses[request];
                 if (!string.IsNullOrWhiteSpace(resStr))
                 {
-                    var splits = resStr.Split('|');
+                    // The reply echoes the script, which may hold '|' itself, so it is cut out
+                    // before the split, and the message keeps its own '|'.
+                    var splits = resStr.Remove(request.Command.Length + 1, (script ?? string.Empty).Length).Split(new[] { '|' }, 4);
                     // A negative code is an error whose text is the fourth field. For SearchImage
                     // a non-negative code is the match count; for example,
                     // "SearchImage|a.png\x00010.9|3|" yields count 3.
@@ -452,7 +453,7 @@ namespace Cef.MyRecorder.Pipe.Client
                 var resStr = _lastCreatedContext.Responses[request];
                 if (!string.IsNullOrWhiteSpace(resStr))
                 {
-                    var splits = resStr.Split('|');
+                    var splits = resStr.Remove(request.Command.Length + 1, request.Parameter.Length).Split(new[] { '|' }, 4);
                     var resInt = int.Parse(splits[2]);
                     if (resInt < 0)
                     {

@@ -107,7 +107,8 @@ namespace Cef.MyRecorder.Tests
             string pipeName = NewPipeName();
             Task<List<string>> server = Serve(pipeName, line => line + (line.StartsWith("Play") ? "|-5|Script not found" : "|0|"));
             RecorderPipeClient client = Attach(pipeName);
-            Assert.False(client.Play("missing.xkts", timeout: 5000));
+            // The reply echoes the script, '|' and all
+            Assert.False(client.Play("old|missing.xkts", timeout: 5000));
             Assert.Equal((-5, "Script not found"), (client.ErrorCode, client.GetLastError()));
             Assert.True(client.Close(timeout: 5000));
             await server.WaitAsync(Timeout);
