@@ -182,6 +182,8 @@ namespace Cef.MyRecorder.Pipe.Client
                                     {
                                         streamWriter.WriteLine(requestString);
                                         responseString = streamReader.ReadLine();
+                                        // The end of the stream is a recorder that went away too.
+                                        if (responseString == null) throw new EndOfStreamException();
                                         if (!string.IsNullOrEmpty(responseString))
                                         {
                                             var responseStrings = responseString.Split('|');

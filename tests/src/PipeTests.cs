@@ -113,6 +113,16 @@ namespace Cef.MyRecorder.Tests
             Assert.True(client.Close(timeout: 5000));
             await server.WaitAsync(Timeout);
         }
+
+        [Fact]
+        public void ReportsRecorderThatGoesAwayDuringPlay()
+        {
+            string pipeName = NewPipeName();
+            Serve(pipeName, line => line.StartsWith("Play") ? throw new IOException("Recorder closed") : line + "|0|");
+            RecorderPipeClient client = Attach(pipeName);
+            Assert.False(client.Play("login.xkts", timeout: 5000));
+            Assert.Equal((-221, "App closed by user"), (client.ErrorCode, client.GetLastError()));
+        }
     }
 
     public class MyRecorderComHelperTests
