@@ -94,8 +94,6 @@ namespace Cef.MyRecorder.ViewModel
             {
                 AppendAvailableRecord(recordFilePath);
             }
-
-            HasAvailableRecords = AvailableRecords.Any();
         }
 
         /// <summary>
