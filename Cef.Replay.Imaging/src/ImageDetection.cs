@@ -23,14 +23,14 @@ namespace Cef.Replay.Imaging
             }
 
             var src = new Mat(imageSourcePath, ImreadModes.Color);
-            var mask = new Mat(imageToFindPath, ImreadModes.Color);
+            var template = new Mat(imageToFindPath, ImreadModes.Color);
 
             try
             {
                 // CCoeffNormed gives one score per possible top-left placement, so the map is
-                // (src.Cols - mask.Cols + 1) by (src.Rows - mask.Rows + 1); a 100x80 source and
-                // 20x10 reference give 81x71 scores.
-                using (var proximityMap = src.MatchTemplate(mask, TemplateMatchModes.CCoeffNormed))
+                // (src.Cols - template.Cols + 1) by (src.Rows - template.Rows + 1); a 100x80 source
+                // and 20x10 reference give 81x71 scores.
+                using (var proximityMap = src.MatchTemplate(template, TemplateMatchModes.CCoeffNormed))
                 {
                     Mat.Indexer<float> proximityMapIndexer = proximityMap.GetGenericIndexer<float>();
 
@@ -47,8 +47,8 @@ namespace Cef.Replay.Imaging
                                 yield return new ImageDetectionMatch
                                 {
                                     Similarity = similarity,
-                                    Width = mask.Width,
-                                    Height = mask.Height,
+                                    Width = template.Width,
+                                    Height = template.Height,
                                     X = c,
                                     Y = r
                                 };
@@ -62,7 +62,7 @@ namespace Cef.Replay.Imaging
                 // Runs when enumeration finishes or the caller disposes the enumerator early,
                 // releasing both native images.
                 src.Dispose();
-                mask.Dispose();
+                template.Dispose();
             }
         }
     }
