@@ -169,13 +169,13 @@ namespace Cef.MyRecorder.Pipe.Client
                                 context.Requests.TryPeek(out request);
 
                                 var command = request.Command;
-                                var parameter_ = request.Parameter;
+                                var requestParameter = request.Parameter;
                                 if (!string.IsNullOrWhiteSpace(command))
                                 {
                                     // Wire format is "command|parameter" out. Replies are read as
                                     // "command|parameter|code|message", which Play and SearchImage
                                     // split on '|'.
-                                    var requestString = command + "|" + parameter_;
+                                    var requestString = command + "|" + requestParameter;
                                     var responseString = string.Empty;
 
                                     try
@@ -195,7 +195,7 @@ namespace Cef.MyRecorder.Pipe.Client
                                         // A broken pipe is turned into a reply with code -221, so
                                         // the waiting caller reads an error instead of an empty
                                         // response.
-                                        responseString = command + "|" + parameter_ + "|-221|App closed by user";
+                                        responseString = command + "|" + requestParameter + "|-221|App closed by user";
                                     }
                                     finally
                                     {
