@@ -228,11 +228,11 @@ namespace Cef.MyRecorder.Pipe.Client
         /// </summary>
         private static bool WaitProcessing(RecorderPipeContext context, int timeout)
         {
-            using (var tcs = new CancellationTokenSource())
+            using (var cts = new CancellationTokenSource())
             {
                 var task = Task.Factory.StartNew(() =>
                 {
-                    while (!tcs.IsCancellationRequested)
+                    while (!cts.IsCancellationRequested)
                     {
                         RecorderPipeRequest recorderPipeRequest;
                         if (!context.Requests.TryPeek(out recorderPipeRequest)) break;
@@ -240,10 +240,10 @@ namespace Cef.MyRecorder.Pipe.Client
                         Task.Delay(100).Wait();
                     }
                     return true;
-                }, tcs.Token);
+                }, cts.Token);
 
                 var timedOut = !task.Wait(timeout);
-                tcs.Cancel();
+                cts.Cancel();
                 return timedOut;
             }
         }
