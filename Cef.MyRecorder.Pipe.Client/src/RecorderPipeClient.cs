@@ -388,19 +388,19 @@ namespace Cef.MyRecorder.Pipe.Client
             {
                 // Reply lookup is by request reference, which works only for the exact object that
                 // was enqueued. A blank reply is taken as success.
-                var resStr = _lastCreatedContext.Responses[request];
-                if (!string.IsNullOrWhiteSpace(resStr))
+                var responseString = _lastCreatedContext.Responses[request];
+                if (!string.IsNullOrWhiteSpace(responseString))
                 {
                     // The reply echoes the script, which may hold '|' itself, so it is cut out
                     // before the split, and the message keeps its own '|'.
-                    var splits = resStr.Remove(request.Command.Length + 1, (script ?? string.Empty).Length).Split(new[] { '|' }, 4);
+                    var splits = responseString.Remove(request.Command.Length + 1, (script ?? string.Empty).Length).Split(new[] { '|' }, 4);
                     // A negative code is an error whose text is the fourth field. For SearchImage
                     // a non-negative code is the match count; for example,
                     // "SearchImage|a.png\x00010.9|3|" yields count 3.
-                    var resInt = int.Parse(splits[2]);
-                    if (resInt < 0)
+                    var code = int.Parse(splits[2]);
+                    if (code < 0)
                     {
-                        ErrorCode = resInt;
+                        ErrorCode = code;
                         _lastError = splits[3];
                     }
                 }
@@ -452,19 +452,19 @@ namespace Cef.MyRecorder.Pipe.Client
             }
             else
             {
-                var resStr = _lastCreatedContext.Responses[request];
-                if (!string.IsNullOrWhiteSpace(resStr))
+                var responseString = _lastCreatedContext.Responses[request];
+                if (!string.IsNullOrWhiteSpace(responseString))
                 {
-                    var splits = resStr.Remove(request.Command.Length + 1, request.Parameter.Length).Split(new[] { '|' }, 4);
-                    var resInt = int.Parse(splits[2]);
-                    if (resInt < 0)
+                    var splits = responseString.Remove(request.Command.Length + 1, request.Parameter.Length).Split(new[] { '|' }, 4);
+                    var code = int.Parse(splits[2]);
+                    if (code < 0)
                     {
-                        ErrorCode = resInt;
+                        ErrorCode = code;
                         _lastError = splits[3];
                     }
                     else
                     {
-                        count = resInt;
+                        count = code;
                     }
                 }
             }
