@@ -11,6 +11,7 @@ using Cef.Replay.Engine;
 using Cef.Replay.Imaging;
 using Cef.Replay.Model;
 using CefSharp;
+using CefSharp.Internals;
 using CefSharp.Wpf;
 
 namespace Cef.Replay.Engine.Wpf
@@ -617,7 +618,7 @@ namespace Cef.Replay.Engine.Wpf
                     // Each character is sent as a Windows WM_CHAR message only: key-down and
                     // key-up take key codes, and a character's code there is another key ('.'
                     // is Delete).
-                    Host.SendKeyEvent(0x102, (int)c, 0);
+                    Host.SendKeyEvent((int)WM.CHAR, (int)c, 0);
                 }
             });
         }
