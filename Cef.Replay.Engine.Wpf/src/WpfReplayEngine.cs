@@ -352,8 +352,8 @@ namespace Cef.Replay.Engine.Wpf
                     {
                         imageCommand.X = (int)findTask.Result.X;
                         imageCommand.Y = (int)findTask.Result.Y;
-                        imageCommand.Width = (int)findTask.Result.Width;
-                        imageCommand.Height = (int)findTask.Result.Height;
+                        imageCommand.Width = findTask.Result.Width;
+                        imageCommand.Height = findTask.Result.Height;
                     }
                 }
             }
@@ -618,7 +618,7 @@ namespace Cef.Replay.Engine.Wpf
                     // Each character is sent as a Windows WM_CHAR message only: key-down and
                     // key-up take key codes, and a character's code there is another key ('.'
                     // is Delete).
-                    Host.SendKeyEvent((int)WM.CHAR, (int)c, 0);
+                    Host.SendKeyEvent((int)WM.CHAR, c, 0);
                 }
             });
         }
