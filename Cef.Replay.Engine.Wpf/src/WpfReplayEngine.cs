@@ -384,7 +384,7 @@ namespace Cef.Replay.Engine.Wpf
                         // mode below clicks without this check.
                         if (mouseX > 0 || mouseY > 0)
                         {
-                            host.SimulateMouseClick(mouseX, mouseY, 0);
+                            host.SimulateMouseClick(mouseX, mouseY, MouseButtonType.Left);
                         }
 
                         break;
@@ -393,7 +393,7 @@ namespace Cef.Replay.Engine.Wpf
                     case ImageCommandKind.TypeAndImage:
                         if (imageCommand.Mode == ImageCommandKind.TypeAndImage)
                         {
-                            host.SimulateMouseClick(mouseX, mouseY, 0);
+                            host.SimulateMouseClick(mouseX, mouseY, MouseButtonType.Left);
                         }
 
                         var sb = new StringBuilder();
