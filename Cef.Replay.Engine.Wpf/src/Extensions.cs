@@ -369,8 +369,7 @@ namespace Cef.Replay.Engine.Wpf
             // still types the symbol, not the digit.
             var c = charCode.ToChar();
 
-            var isCharKey = charCode.IsChar();
-            if (isCharKey)
+            if (charCode.IsChar())
             {
                 if (!uppercase)
                     c = c.ToString().ToLower()[0];

@@ -102,9 +102,7 @@ namespace Cef.Replay.Engine.Wpf {
             Task<JavascriptResponse> task = Browser.EvaluateScriptAsync("(function() { return (document.activeElement && document.activeElement.value) ? document.activeElement.value : ''; })();");
             task.Wait();
 
-            string value = (task.IsFaulted || !task.Result.Success ? string.Empty : (task.Result.Result == null ? string.Empty : task.Result.Result.ToString()));
-
-            return value;
+            return (task.IsFaulted || !task.Result.Success ? string.Empty : (task.Result.Result == null ? string.Empty : task.Result.Result.ToString()));
         }
 
         private void RecordCommandInternal(IRecordCommand command) {

@@ -611,9 +611,7 @@ namespace Cef.Replay.Engine.Wpf
 
             Application.Current.Dispatcher.Invoke(() =>
             {
-                var text = command.Text;
-
-                foreach (var c in text)
+                foreach (var c in command.Text)
                 {
                     // Each character is sent as a Windows WM_CHAR message only: key-down and
                     // key-up take key codes, and a character's code there is another key ('.'
