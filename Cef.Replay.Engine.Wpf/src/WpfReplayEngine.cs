@@ -273,9 +273,9 @@ namespace Cef.Replay.Engine.Wpf
 
                         try
                         {
-                            var procTaskScreenshot = Browser.TakeScreenshotAsync(screenshotFilename, SearchImageInWholePage);
-                            procTaskScreenshot.Wait();
-                            tempPath = procTaskScreenshot.Result;
+                            var screenshotTask = Browser.TakeScreenshotAsync(screenshotFilename, SearchImageInWholePage);
+                            screenshotTask.Wait();
+                            tempPath = screenshotTask.Result;
                             if (!string.IsNullOrWhiteSpace(tempPath))
                             {
                                 // Add takes the token, so a capture blocked on a full buffer is
