@@ -519,7 +519,7 @@ namespace JSONEditor
             byte[] unmarkedImageData = model.ImageData;
             CreateSaveBitmap();
 
-            Command textCommand;
+            Command editedCommand;
 
             // Saving the image back to MainViewModel for the Extract Image command
 
@@ -669,11 +669,11 @@ namespace JSONEditor
             
 
             // Then update arguments for each command value that uses the image (if there are more than 1) - not a Text command though
-            textCommand = mainViewModel.Commands.ElementAt(commandIndex);
+            editedCommand = mainViewModel.Commands.ElementAt(commandIndex);
 
             // Every property that carries an image name gets the new key and data. The Confidence
             // property gets the dialog's value.
-            foreach (Property value in textCommand.Values)
+            foreach (Property value in editedCommand.Values)
             {
                 if (value.ImageName != null && value.ImageName != "")
                 {
@@ -690,7 +690,7 @@ namespace JSONEditor
             // Remove the command since it was the one edited
             mainViewModel.Commands.RemoveAt(commandIndex);
             // Insert edited command back
-            mainViewModel.Commands.Insert(commandIndex, textCommand);
+            mainViewModel.Commands.Insert(commandIndex, editedCommand);
 
             this.Close();
         }
