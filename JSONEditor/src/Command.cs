@@ -541,30 +541,30 @@ namespace JSONEditor
         /// </summary>
         public Command clone()
         {
-            Command objCommand = new Command();
-            objCommand.commandSet = commandSet;
-            objCommand._commandEnum = _commandEnum;
-            objCommand._commandMode = _commandMode;
-            objCommand._commandName = _commandName;
-            objCommand._comment = _comment;
-            objCommand._groupInfo = _groupInfo;
-            objCommand._isGroupHeader = _isGroupHeader;
-            objCommand._rowMode = _rowMode;
-            objCommand._groupHeaderCommand = _groupHeaderCommand;
-            objCommand._groupCount = _groupCount;
-            objCommand._commandIndex = _commandIndex;
+            Command clone = new Command();
+            clone.commandSet = commandSet;
+            clone._commandEnum = _commandEnum;
+            clone._commandMode = _commandMode;
+            clone._commandName = _commandName;
+            clone._comment = _comment;
+            clone._groupInfo = _groupInfo;
+            clone._isGroupHeader = _isGroupHeader;
+            clone._rowMode = _rowMode;
+            clone._groupHeaderCommand = _groupHeaderCommand;
+            clone._groupCount = _groupCount;
+            clone._commandIndex = _commandIndex;
             // The same list instance is shared, so adding or removing members through either copy
             // affects both. GroupHeaderCommand is also shared by reference.
-            objCommand.GroupMembers = GroupMembers;
+            clone.GroupMembers = GroupMembers;
 
             // Each Property is cloned in order, so the field layout and its indexes match the
             // source.
             foreach (Property p in Values)
             {
-                objCommand.Values.Add(p.clone());
+                clone.Values.Add(p.clone());
             }
 
-            return objCommand;
+            return clone;
         }
 
         /// <summary>
