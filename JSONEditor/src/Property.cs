@@ -114,17 +114,17 @@ namespace JSONEditor {
         /// <summary>
         /// An unrecognised type string leaves PropertyType at its default.
         /// </summary>
-        public ComboBox(String checkBoxType) : base()
+        public ComboBox(String comboBoxType) : base()
         {
-            if (checkBoxType == "MouseModes")
+            if (comboBoxType == "MouseModes")
             {
                 PropertyType = CheckType.MouseModesComboBox;
             }
-            else if (checkBoxType == "ScreenshotModes")
+            else if (comboBoxType == "ScreenshotModes")
             {
                 PropertyType = CheckType.ScreenshotModesComboBox;
             }
-            else if (checkBoxType == "SetModes")
+            else if (comboBoxType == "SetModes")
             {
                 PropertyType = CheckType.SetModesComboBox;
             }
