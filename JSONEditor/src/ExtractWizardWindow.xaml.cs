@@ -309,9 +309,9 @@ namespace JSONEditor
         {
             // The item's Parent is the context menu, and its PlacementTarget is the rectangle that
             // opened it.
-            System.Windows.Controls.ContextMenu cm = (System.Windows.Controls.ContextMenu)((MenuItem)e.Source).Parent;
-            var x = (Rectangle)cm.PlacementTarget;
-            canvas.Children.Remove(x);
+            System.Windows.Controls.ContextMenu contextMenu = (System.Windows.Controls.ContextMenu)((MenuItem)e.Source).Parent;
+            var rectangle = (Rectangle)contextMenu.PlacementTarget;
+            canvas.Children.Remove(rectangle);
         }
 
         private void CreateSaveBitmap()
