@@ -116,12 +116,11 @@ namespace JSONEditor
                     string mruList = (string)key.GetValue("MRUList");
                     if (mruList != null)
                     {
-                        var c = mruList.ToString();
-                        for (var i = 0; i < c.Length; i++)
+                        for (var i = 0; i < mruList.Length; i++)
                         {
                             // Each character of MRUList names a value under the same key that
                             // holds a program name.
-                            result.Add(key.GetValue(c[i].ToString()).ToString());
+                            result.Add(key.GetValue(mruList[i].ToString()).ToString());
                         }
                     }
                 }
