@@ -530,7 +530,7 @@ namespace JSONEditor
 
                 // The result decides whether the overwrite prompt is shown. The edited command is
                 // passed along.
-                bool checkForDuplicate = mainViewModel.checkDuplicateImageName(this.model.ImageName + this.model.ImageExtension, Enumerable.ElementAt(this.mainViewModel.Commands, commandIndex));
+                bool checkForDuplicate = mainViewModel.checkDuplicateImageName(this.model.ImageName + this.model.ImageExtension, this.mainViewModel.Commands.ElementAt(commandIndex));
 
                 if(ImageDataChanged)
                 {
