@@ -13,7 +13,7 @@ namespace Cef.MyRecorder.View
     {
         public bool OnFileDialog(IWebBrowser browserControl, IBrowser browser, CefFileDialogMode mode, string title, string defaultFilePath, System.Collections.Generic.List<string> acceptFilters, int selectedAcceptFilter, IFileDialogCallback callback)
         {
-            var args = new BrowserTabUpdloadRequestEventArgs();
+            var args = new BrowserTabUploadRequestEventArgs();
             // Subscribers may fill in UploadFilePath on the shared args; an empty or blank path
             // means no one did.
             RaisRequestingUpload(args);
@@ -32,7 +32,7 @@ namespace Cef.MyRecorder.View
                 if (dialog.ShowDialog() == true)
                 {
                     callback.Continue(selectedAcceptFilter, new System.Collections.Generic.List<string>() { dialog.FileName });
-                    RaiseUploadRequested(new BrowserTabUpdloadRequestEventArgs() { UploadFilePath = dialog.FileName });
+                    RaiseUploadRequested(new BrowserTabUploadRequestEventArgs() { UploadFilePath = dialog.FileName });
                 }
                 else
                 {
@@ -45,19 +45,19 @@ namespace Cef.MyRecorder.View
             return true;
         }
 
-        protected void RaisRequestingUpload(BrowserTabUpdloadRequestEventArgs args)
+        protected void RaisRequestingUpload(BrowserTabUploadRequestEventArgs args)
         {
             var handler = RequestingUpload;
             if (handler != null) handler(this, args);
         }
 
-        protected void RaiseUploadRequested(BrowserTabUpdloadRequestEventArgs args)
+        protected void RaiseUploadRequested(BrowserTabUploadRequestEventArgs args)
         {
             var handler = UploadRequested;
             if (handler != null) handler(this, args);
         }
 
-        public event EventHandler<BrowserTabUpdloadRequestEventArgs> RequestingUpload;
-        public event EventHandler<BrowserTabUpdloadRequestEventArgs> UploadRequested;
+        public event EventHandler<BrowserTabUploadRequestEventArgs> RequestingUpload;
+        public event EventHandler<BrowserTabUploadRequestEventArgs> UploadRequested;
     }
 }

@@ -146,8 +146,8 @@ namespace Cef.MyRecorder.ViewModel
         public event EventHandler<BrowserTabNewTabRequestedEventArgs> NewTabRequested;
         public event EventHandler<BrowserTabDownloadRequestEventArgs> DownloadRequested;
         public event EventHandler<BrowserTabDownloadRequestEventArgs> DownloadProgessed;
-        public event EventHandler<BrowserTabUpdloadRequestEventArgs> RequestingUpload;
-        public event EventHandler<BrowserTabUpdloadRequestEventArgs> UploadRequested;
+        public event EventHandler<BrowserTabUploadRequestEventArgs> RequestingUpload;
+        public event EventHandler<BrowserTabUploadRequestEventArgs> UploadRequested;
 
         public event EventHandler<BrowserTabMouseEventArgs> MouseDown;
         public event EventHandler<BrowserTabMouseEventArgs> MouseUp;
@@ -278,14 +278,14 @@ namespace Cef.MyRecorder.ViewModel
             }
         }
 
-        public void RaiseRequestingUpload(BrowserTabUpdloadRequestEventArgs args)
+        public void RaiseRequestingUpload(BrowserTabUploadRequestEventArgs args)
         {
             var eh = this.RequestingUpload;
             if (eh != null)
                 eh(this, args);
         }
 
-        public void RaiseUploadRequested(BrowserTabUpdloadRequestEventArgs args)
+        public void RaiseUploadRequested(BrowserTabUploadRequestEventArgs args)
         {
             var eh = this.UploadRequested;
             if (eh != null)

@@ -5,7 +5,7 @@ namespace Cef.MyRecorder.View
     /// <summary>
     /// Handlers may set UploadFilePath to answer a file dialog.
     /// </summary>
-    public class BrowserTabUpdloadRequestEventArgs : EventArgs
+    public class BrowserTabUploadRequestEventArgs : EventArgs
     {
         public string UploadFilePath { get; set; }
     }
