@@ -16,7 +16,7 @@ namespace Cef.MyRecorder.View
             var args = new BrowserTabUploadRequestEventArgs();
             // Subscribers may fill in UploadFilePath on the shared args; an empty or blank path
             // means no one did.
-            RaisRequestingUpload(args);
+            RaiseRequestingUpload(args);
 
             if (!String.IsNullOrWhiteSpace(args.UploadFilePath))
             {
@@ -45,7 +45,7 @@ namespace Cef.MyRecorder.View
             return true;
         }
 
-        protected void RaisRequestingUpload(BrowserTabUploadRequestEventArgs args)
+        protected void RaiseRequestingUpload(BrowserTabUploadRequestEventArgs args)
         {
             var handler = RequestingUpload;
             if (handler != null) handler(this, args);
