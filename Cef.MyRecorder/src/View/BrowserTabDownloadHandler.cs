@@ -72,7 +72,7 @@ namespace Cef.MyRecorder.View
                 Id = downloadItem.Id,
                 Url = downloadItem.Url,
                 DownloadFilePath = downloadItem.SuggestedFileName,
-                DownloadProgess = downloadItem.PercentComplete,
+                DownloadProgress = downloadItem.PercentComplete,
                 IsDownloading = true
             };
 

@@ -13,7 +13,7 @@ namespace Cef.MyRecorder.View
         /// <summary>
         /// Percent complete, from 0 to 100.
         /// </summary>
-        public int DownloadProgess { get; set; }
+        public int DownloadProgress { get; set; }
         public bool IsDownloading { get; set; }
     }
 }

@@ -300,7 +300,7 @@ namespace Cef.MyRecorder.ViewModel
             if (e != null)
             {
                 e.Name = args.DownloadFilePath;
-                e.DownloadProgess = args.DownloadProgess;
+                e.DownloadProgess = args.DownloadProgress;
             }
 
             var eh = this.DownloadProgessed;
