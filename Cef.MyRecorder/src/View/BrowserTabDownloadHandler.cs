@@ -100,7 +100,7 @@ namespace Cef.MyRecorder.View
                     args.DownloadFilePath = _downloadRequestMapper[downloadItem.Url];
                 }
 
-                RaiseDownloadProgessed(args);
+                RaiseDownloadProgressed(args);
 
                 if (downloadItem.PercentComplete == 100)
                 {
@@ -157,13 +157,13 @@ namespace Cef.MyRecorder.View
             if (handler != null) handler(this, args);
         }
 
-        private void RaiseDownloadProgessed(BrowserTabDownloadRequestEventArgs args)
+        private void RaiseDownloadProgressed(BrowserTabDownloadRequestEventArgs args)
         {
-            var handler = DownloadProgessed;
+            var handler = DownloadProgressed;
             if (handler != null) handler(this, args);
         }
 
         public event EventHandler<BrowserTabDownloadRequestEventArgs> DownloadRequested;
-        public event EventHandler<BrowserTabDownloadRequestEventArgs> DownloadProgessed;
+        public event EventHandler<BrowserTabDownloadRequestEventArgs> DownloadProgressed;
     }
 }
