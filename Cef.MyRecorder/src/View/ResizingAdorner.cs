@@ -60,40 +60,40 @@ namespace Cef.MyRecorder.View
         private void HandleBottomRight(object sender, DragDeltaEventArgs args)
         {
             FrameworkElement adornedElement = this.AdornedElement as FrameworkElement;
-            Thumb _dragTumb = sender as Thumb;
+            Thumb dragThumb = sender as Thumb;
 
-            if (adornedElement == null || _dragTumb == null) return;
+            if (adornedElement == null || dragThumb == null) return;
 
-            FrameworkElement _parentElement = adornedElement.Parent as FrameworkElement;
+            FrameworkElement parentElement = adornedElement.Parent as FrameworkElement;
 
             // Ensure that the Width and Height are properly initialized after the resize.
             EnforceSize(adornedElement);
 
             // Change the size by the amount the user drags the mouse, as long as it's larger 
             // than the width or height of an adorner, respectively.
-            adornedElement.Width = Math.Max(adornedElement.Width + args.HorizontalChange, _dragTumb.DesiredSize.Width);
-            adornedElement.Height = Math.Max(args.VerticalChange + adornedElement.Height, _dragTumb.DesiredSize.Height);
+            adornedElement.Width = Math.Max(adornedElement.Width + args.HorizontalChange, dragThumb.DesiredSize.Width);
+            adornedElement.Height = Math.Max(args.VerticalChange + adornedElement.Height, dragThumb.DesiredSize.Height);
         }
 
         private void HandleTopRight(object sender, DragDeltaEventArgs args)
         {
             FrameworkElement adornedElement = this.AdornedElement as FrameworkElement;
-            Thumb _dragTumb = sender as Thumb;
+            Thumb dragThumb = sender as Thumb;
 
-            if (adornedElement == null || _dragTumb == null) return;
+            if (adornedElement == null || dragThumb == null) return;
 
-            FrameworkElement _parentElement = adornedElement.Parent as FrameworkElement;
+            FrameworkElement parentElement = adornedElement.Parent as FrameworkElement;
 
             // Ensure that the Width and Height are properly initialized after the resize.
             EnforceSize(adornedElement);
 
             // Change the size by the amount the user drags the mouse, as long as it's larger 
             // than the width or height of an adorner, respectively.
-            adornedElement.Width = Math.Max(adornedElement.Width + args.HorizontalChange, _dragTumb.DesiredSize.Width);
+            adornedElement.Width = Math.Max(adornedElement.Width + args.HorizontalChange, dragThumb.DesiredSize.Width);
             // Dragging the top edge down by 20 turns height 100 into 80; moving Top by -(80 - 100)
             // = +20 keeps the bottom edge in place.
             double height = adornedElement.Height;
-            double newHeight = Math.Max(adornedElement.Height - args.VerticalChange, _dragTumb.DesiredSize.Height);
+            double newHeight = Math.Max(adornedElement.Height - args.VerticalChange, dragThumb.DesiredSize.Height);
             double top = Canvas.GetTop(adornedElement);
             adornedElement.Height = newHeight;
             // Uses the clamped height, not the raw delta, so once the minimum is hit the element
@@ -104,9 +104,9 @@ namespace Cef.MyRecorder.View
         private void HandleTopLeft(object sender, DragDeltaEventArgs args)
         {
             FrameworkElement adornedElement = this.AdornedElement as FrameworkElement;
-            Thumb _dragTumb = sender as Thumb;
+            Thumb dragThumb = sender as Thumb;
 
-            if (adornedElement == null || _dragTumb == null) return;
+            if (adornedElement == null || dragThumb == null) return;
 
             // Ensure that the Width and Height are properly initialized after the resize.
             EnforceSize(adornedElement);
@@ -116,13 +116,13 @@ namespace Cef.MyRecorder.View
             double width = adornedElement.Width;
             // Left-edge drag: a change of -15 widens 100 to 115 and shifts Left by -15, so the
             // right edge stays where it was.
-            double newWidth = Math.Max(adornedElement.Width - args.HorizontalChange, _dragTumb.DesiredSize.Width);
+            double newWidth = Math.Max(adornedElement.Width - args.HorizontalChange, dragThumb.DesiredSize.Width);
             double left = Canvas.GetLeft(adornedElement);
             adornedElement.Width = newWidth;
             Canvas.SetLeft(adornedElement, left - (newWidth - width));
 
             double height = adornedElement.Height;
-            double newHeight = Math.Max(adornedElement.Height - args.VerticalChange, _dragTumb.DesiredSize.Height);
+            double newHeight = Math.Max(adornedElement.Height - args.VerticalChange, dragThumb.DesiredSize.Height);
             double top = Canvas.GetTop(adornedElement);
             adornedElement.Height = newHeight;
             Canvas.SetTop(adornedElement, top - (newHeight - height));
@@ -131,21 +131,21 @@ namespace Cef.MyRecorder.View
         private void HandleBottomLeft(object sender, DragDeltaEventArgs args)
         {
             FrameworkElement adornedElement = this.AdornedElement as FrameworkElement;
-            Thumb _dragTumb = sender as Thumb;
+            Thumb dragThumb = sender as Thumb;
 
-            if (adornedElement == null || _dragTumb == null) return;
+            if (adornedElement == null || dragThumb == null) return;
 
             // Ensure that the Width and Height are properly initialized after the resize.
             EnforceSize(adornedElement);
 
             // Change the size by the amount the user drags the mouse, as long as it's larger 
             // than the width or height of an adorner, respectively.
-            adornedElement.Height = Math.Max(args.VerticalChange + adornedElement.Height, _dragTumb.DesiredSize.Height);
+            adornedElement.Height = Math.Max(args.VerticalChange + adornedElement.Height, dragThumb.DesiredSize.Height);
 
             // Width is handled after height here; the two axes are independent, so the order does
             // not change the result.
             double width = adornedElement.Width;
-            double newWidth = Math.Max(adornedElement.Width - args.HorizontalChange, _dragTumb.DesiredSize.Width);
+            double newWidth = Math.Max(adornedElement.Width - args.HorizontalChange, dragThumb.DesiredSize.Width);
             double left = Canvas.GetLeft(adornedElement);
             adornedElement.Width = newWidth;
             Canvas.SetLeft(adornedElement, left - (newWidth - width));
