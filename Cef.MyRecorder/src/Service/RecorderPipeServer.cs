@@ -161,7 +161,7 @@ namespace Cef.MyRecorder.Service
                 WaitUntilReady();
 
                 // A record that opens no page of its own replays on the page already loaded.
-                var isReplaying = OnUi(vm =>
+                var replayStarted = OnUi(vm =>
                 {
                     if (vm._autostart)
                     {
@@ -170,14 +170,14 @@ namespace Cef.MyRecorder.Service
                     }
                     return vm.IsReplaying || replayStopped.IsSet;
                 });
-                if (isReplaying) replayStopped.Wait();
+                if (replayStarted) replayStopped.Wait();
 
                 var failedCommand = OnUi(vm =>
                 {
                     vm.ReplayStopped -= handleReplayStopped;
                     return vm.RecordedCommands.FirstOrDefault(rc => rc.OnError);
                 });
-                if (!isReplaying)
+                if (!replayStarted)
                 {
                     message = "Unable to start the replay";
                     return -4;
