@@ -104,8 +104,7 @@ namespace Cef.MyRecorder.View
 
                 if (downloadItem.PercentComplete == 100)
                 {
-                    // Passing true to GetDownloadDirectory is taken from the shown call; the
-                    // target keeps only the file name.
+                    // The target keeps only the file name.
                     string destPath = Path.Combine(ServiceLocator.ApplicationConfigurationService.GetDownloadDirectory(true), Path.GetFileName(args.DownloadFilePath));
 
                     if (destPath != args.DownloadFilePath)
