@@ -1025,11 +1025,11 @@ namespace Cef.MyRecorder.ViewModel
                 // file is stored under. A URL ending in /a.pdf?v=2 gives a.pdf.
                 e.IsDownloading = ServiceLocator.WindowService.ShowYesNoDialog("Do you really want to download this file?", "Confirm download");
 
-                var exectedUri = new Uri(e.Url);
+                var downloadUri = new Uri(e.Url);
                 _recordEngine.RecordCommand(new DownloadCommand
                 {
                     Url = e.Url,
-                    File = string.IsNullOrWhiteSpace(e.DownloadFilePath) ? Path.GetFileName(exectedUri.LocalPath) : Path.GetFileName(e.DownloadFilePath),
+                    File = string.IsNullOrWhiteSpace(e.DownloadFilePath) ? Path.GetFileName(downloadUri.LocalPath) : Path.GetFileName(e.DownloadFilePath),
                     StoreFile = e.IsDownloading
                          ? DownloadCommandStoreFileMode.Yes
                          : DownloadCommandStoreFileMode.No
@@ -1179,8 +1179,8 @@ namespace Cef.MyRecorder.ViewModel
                     else
                     {
                         // The scheme is optional, so a bare host is accepted.
-                        bool urlRegex = Regex.IsMatch(Address, @"^(http(s)?://)?([\w-]+.)+[\w-]+(/[\w- ./?%&=])?$");
-                        if (!urlRegex)
+                        bool isValidUrl = Regex.IsMatch(Address, @"^(http(s)?://)?([\w-]+.)+[\w-]+(/[\w- ./?%&=])?$");
+                        if (!isValidUrl)
                             result = "Please enter a valid url";
                     }
                 }
