@@ -115,15 +115,15 @@ namespace Cef.MyRecorder.ViewModel
                 {
                     if (cmd is ImageCommand)
                     {
-                        var viewModelImageCmd = cmd as ImageCommand;
+                        var imageCmd = cmd as ImageCommand;
 
                         // The image path is rewritten on the model command itself, so it becomes
                         // absolute inside the record too. Rooted paths and blank values are left
                         // as they are.
-                        if (!String.IsNullOrWhiteSpace(viewModelImageCmd.Image)
-                            && !Path.IsPathRooted(viewModelImageCmd.Image))
+                        if (!String.IsNullOrWhiteSpace(imageCmd.Image)
+                            && !Path.IsPathRooted(imageCmd.Image))
                         {
-                            viewModelImageCmd.Image = Path.Combine(imageDirectory, viewModelImageCmd.Image);
+                            imageCmd.Image = Path.Combine(imageDirectory, imageCmd.Image);
                         }
                     }
 
@@ -192,12 +192,12 @@ namespace Cef.MyRecorder.ViewModel
                 {
                     if (cmd is ImageCommand)
                     {
-                        var viewModelImageCmd = cmd as ImageCommand;
+                        var imageCmd = cmd as ImageCommand;
 
-                        if (!String.IsNullOrWhiteSpace(viewModelImageCmd.Image)
-                            && !Path.IsPathRooted(viewModelImageCmd.Image))
+                        if (!String.IsNullOrWhiteSpace(imageCmd.Image)
+                            && !Path.IsPathRooted(imageCmd.Image))
                         {
-                            viewModelImageCmd.Image = Path.Combine(imageDirectory, viewModelImageCmd.Image);
+                            imageCmd.Image = Path.Combine(imageDirectory, imageCmd.Image);
                         }
                     }
 
@@ -291,8 +291,8 @@ namespace Cef.MyRecorder.ViewModel
                     // Make File Hidden
                     if (File.Exists(path))
                     {
-                        FileInfo saveRecordDir = new FileInfo(path);
-                        saveRecordDir.Attributes |= FileAttributes.Hidden;
+                        FileInfo savedRecordFile = new FileInfo(path);
+                        savedRecordFile.Attributes |= FileAttributes.Hidden;
                     }
 
                     #region Init image directory property
