@@ -256,7 +256,6 @@ namespace Cef.MyRecorder.ViewModel
             {
                 // Temp directory to store the Zip content
                 var tempName = name + "_" + Guid.NewGuid().ToString();
-                var fileName = tempName;
                 string tempDirPath = Path.Combine(Path.GetDirectoryName(path), tempName);
 
                 if (Directory.Exists(tempDirPath))
@@ -277,7 +276,7 @@ namespace Cef.MyRecorder.ViewModel
                         // Every top-level JSON file goes to the same target name. If the archive
                         // holds several, the last one copied wins, and the one loaded is the last
                         // one GetFiles returns.
-                        string targetPath = Path.Combine(saveDirectory, fileName + ".json");
+                        string targetPath = Path.Combine(saveDirectory, tempName + ".json");
 
                         if (File.Exists(targetPath))
                             File.Delete(targetPath);
