@@ -270,8 +270,8 @@ namespace Cef.MyRecorder.ViewModel
             // per Id.
             if (args.IsDownloading == true)
             {
-                var e = this.DownloadRequests.FirstOrDefault(d => d.Id == args.Id);
-                if (e == null)
+                var downloadRequest = this.DownloadRequests.FirstOrDefault(d => d.Id == args.Id);
+                if (downloadRequest == null)
                 {
                     this.DownloadRequests.Add(new BrowserTabDownloadRequestViewModel(args.Id, args.Url));
                 }
@@ -296,11 +296,11 @@ namespace Cef.MyRecorder.ViewModel
         {
             // Progress for an Id not in the list is still forwarded, but nothing is recorded for
             // it.
-            var e = this.DownloadRequests.FirstOrDefault(d => d.Id == args.Id);
-            if (e != null)
+            var downloadRequest = this.DownloadRequests.FirstOrDefault(d => d.Id == args.Id);
+            if (downloadRequest != null)
             {
-                e.Name = args.DownloadFilePath;
-                e.DownloadProgess = args.DownloadProgress;
+                downloadRequest.Name = args.DownloadFilePath;
+                downloadRequest.DownloadProgess = args.DownloadProgress;
             }
 
             var eh = this.DownloadProgessed;
