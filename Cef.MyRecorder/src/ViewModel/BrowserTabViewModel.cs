@@ -141,7 +141,7 @@ namespace Cef.MyRecorder.ViewModel
 
         #endregion
 
-        #region Evnet
+        #region Event
 
         public event EventHandler<BrowserTabNewTabRequestedEventArgs> NewTabRequested;
         public event EventHandler<BrowserTabDownloadRequestEventArgs> DownloadRequested;
