@@ -56,7 +56,7 @@ namespace Cef.MyRecorder.Control
             dialogHandler.UploadRequested += (s, a) => Dispatcher.Invoke(() => tab.RaiseUploadRequested(a));
             var downloadHandler = new BrowserTabDownloadHandler();
             downloadHandler.DownloadRequested += (s, a) => Dispatcher.Invoke(() => tab.RaiseDownloadRequested(a));
-            downloadHandler.DownloadProgressed += (s, a) => Dispatcher.Invoke(() => tab.RaiseDownloadProgessed(a));
+            downloadHandler.DownloadProgressed += (s, a) => Dispatcher.Invoke(() => tab.RaiseDownloadProgressed(a));
             var keyboardHandler = new BrowserTabKeyboardHandler();
             keyboardHandler.KeyPressed += (s, a) => Dispatcher.Invoke(() => tab.RaiseKeyPressed(a));
             var lifespanHandler = new BrowserTabLifespanHandler();

@@ -32,7 +32,7 @@ namespace Cef.MyRecorder.ViewModel
             set { Set(ref _url, value); }
         }
 
-        public int DownloadProgess
+        public int DownloadProgress
         {
             get { return _downloadProgress; }
             set { Set(ref _downloadProgress, value); }

@@ -145,7 +145,7 @@ namespace Cef.MyRecorder.ViewModel
 
         public event EventHandler<BrowserTabNewTabRequestedEventArgs> NewTabRequested;
         public event EventHandler<BrowserTabDownloadRequestEventArgs> DownloadRequested;
-        public event EventHandler<BrowserTabDownloadRequestEventArgs> DownloadProgessed;
+        public event EventHandler<BrowserTabDownloadRequestEventArgs> DownloadProgressed;
         public event EventHandler<BrowserTabUploadRequestEventArgs> RequestingUpload;
         public event EventHandler<BrowserTabUploadRequestEventArgs> UploadRequested;
 
@@ -292,7 +292,7 @@ namespace Cef.MyRecorder.ViewModel
                 eh(this, args);
         }
 
-        public void RaiseDownloadProgessed(BrowserTabDownloadRequestEventArgs args)
+        public void RaiseDownloadProgressed(BrowserTabDownloadRequestEventArgs args)
         {
             // Progress for an Id not in the list is still forwarded, but nothing is recorded for
             // it.
@@ -300,10 +300,10 @@ namespace Cef.MyRecorder.ViewModel
             if (downloadRequest != null)
             {
                 downloadRequest.Name = args.DownloadFilePath;
-                downloadRequest.DownloadProgess = args.DownloadProgress;
+                downloadRequest.DownloadProgress = args.DownloadProgress;
             }
 
-            var eh = this.DownloadProgessed;
+            var eh = this.DownloadProgressed;
             if (eh != null)
                 eh(this, args);
         }
