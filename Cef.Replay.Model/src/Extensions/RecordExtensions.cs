@@ -16,7 +16,7 @@ namespace Cef.Replay.Model.Extensions {
     public static String ToCompressedFile(this Record record, String filePath = null) {
       if (record == null)  return null;
       
-      #region x're-make extension
+      #region .xkts to .json extension
       // An .xkts target is turned into .json first so the JSON is written under that name and the
       // archive name can be rebuilt from it.
       if( Path.GetExtension(filePath) == ".xkts") {
