@@ -308,7 +308,7 @@ namespace Cef.Replay.Engine
         protected abstract void PlayCommand(IRecordCommand command);
         #endregion
 
-        #region IDisposible Instance
+        #region IDisposable Instance
         public bool IsDisposed { get; private set; }
 
         public void Dispose()
